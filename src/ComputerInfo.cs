@@ -1,0 +1,38 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace Talrodex.Core
+{
+    /// <summary>
+    /// Reads physical memory figures through the Win32 GlobalMemoryStatus call.
+    /// </summary>
+    public class ComputerInfo
+    {
+        [DllImport("kernel32")]
+        private static extern void GlobalMemoryStatus(ref MemoryInfo memoryInfo);
+
+        /// <summary>
+        /// Field order and widths must match the native structure, because the call fills it by
+        /// layout.
+        /// </summary>
+        public struct MemoryInfo
+        {
+            public uint Length;
+            public uint MemoryLoad;
+            public UInt64 TotalPhysical;
+            public UInt64 AvailablePhysical;
+            public UInt64 TotalPageFile;
+            public UInt64 AvailablePageFile;
+            public UInt64 TotalVirtual;
+            public UInt64 AvailableVirtual;
+        }
+
+        public static double GetComputerAvailableMemoryGb()
+        {
+            MemoryInfo info = new MemoryInfo();
+            GlobalMemoryStatus(ref info);
+            // Bytes to gigabytes by dividing by 1024 three times, e.g. 8589934592 bytes gives 8.0.
+            return info.AvailablePhysical / 1024.0 / 1024 / 1024;
+        }
+    }
+}
