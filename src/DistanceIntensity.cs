@@ -1,6 +1,4 @@
 using System;
-using Accord.MachineLearning;
-using Accord.Statistics.Distributions.Univariate;
 using MathNet.Numerics.LinearAlgebra.Double;
 using Accord.Math;
 

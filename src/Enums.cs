@@ -99,6 +99,12 @@ namespace Talrodex.Core
 
         [Description("Riegl")]
         Riegl,
+
+        AutoCorrect,
+
+        NoCorrect,
+
+        HandCorrect,
     }
 
     /// <summary>

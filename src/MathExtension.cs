@@ -44,5 +44,6 @@ namespace Talrodex.Core
         Railway,
         [System.ComponentModel.Description("公路")]
         Road,
+        JingZhi,
     }
 }

@@ -1,7 +1,3 @@
-using Accord.Math.Geometry;
-using Accord.Math.Optimization;
-using Accord.Math.Optimization.Losses;
-using Accord.Statistics.Analysis;
 using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.Drawing.Imaging;

@@ -239,7 +239,7 @@ namespace Talrodex.Core
             Vector<double> yy = this.CoordY * -1; //x=y(扫描仪)   
             // On descending mileage the along-track axis is mirrored so the output keeps a single
             // orientation.
-            Vector<double> xx = mileageOrder == MileageOrder.DESC ? this.CoordX * -1 : this.CoordX; // 根据里程方向
+            Vector<double> xx = mileageOrder == MileageOrder.Desc ? this.CoordX * -1 : this.CoordX; // 根据里程方向
             Vector<double> n = Vector<double>.Build.Dense(this.SrcScanPointNumber, 0);
             Vector<double> e = Vector<double>.Build.Dense(this.SrcScanPointNumber, 0);
             Vector<double> h = Vector<double>.Build.Dense(this.SrcScanPointNumber, 0);

@@ -5,8 +5,6 @@ using Accord;
 using Accord.Collections;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
-using Mapack;
-using MapackExtension;
 using MathNet.Numerics;
 using MathNet.Numerics.Interpolation;
 using System.IO;
@@ -158,7 +156,7 @@ namespace Talrodex.Core
             var boltCols = AutoDetectBolt.ExtractRingGapColIndex(projectDirectory, minRow, maxRow, 6, 0.2);
             // rowInc is the step in ring number from one detected gap to the next. It is +1 when
             // ring numbers rise along the scan and -1 when they fall.
-            int rowInc = ScanModeConvertToMileageOrder.ToRingOrder(projectDirectory.ScanOrder) == MileageOrder.Asc ? 1 : -1;
+            int rowInc = ScanModeConvertToMileageOrder.ToRingOrder(projectDirectory.ScanOrder) == RingOrder.Asc ? 1 : -1;
             List<Tag> tagList = new List<Tag>();
             for (int i = 0; i < boltCols.Count; i++)
             {
