@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MathNet.Numerics.LinearAlgebra;
+using Xunit;
+
+namespace Talrodex.Core.Tests
+{
+    public class SectionFilterTests
+    {
+        private static double[] Polar(double radius, double degrees) =>
+            new[] { radius * Math.Cos(degrees * Math.PI / 180), radius * Math.Sin(degrees * Math.PI / 180) };
+
+        private static IEnumerable<double> Radii(Matrix<double> xy) =>
+            xy.EnumerateRows().Select(row => Math.Sqrt(row[0] * row[0] + row[1] * row[1]));
+
+        [Fact]
+        public void ConvexHullFilterKeepsOnlyTheRingsHullVertices()
+        {
+            var points = Enumerable.Range(0, 360).Select(i => Polar(2.7, i)).ToList();
+            points.AddRange(Enumerable.Range(0, 30).Select(i => Polar(2.0, i * 12)));
+            points.AddRange(Enumerable.Range(0, 5).Select(i => Polar(1.0, i * 70)));
+            points.Add(Polar(5, 45));
+
+            var hull = LeastSquareFit.ConvexHullFilter(Matrix<double>.Build.DenseOfRowArrays(points));
+
+            Assert.Equal(360, hull.RowCount);
+            Assert.All(Radii(hull), r => Assert.Equal(2.7, r, 9));
+        }
+
+        [Fact]
+        public void RansacSplineFilterRebuildsTheRingWithoutOutliers()
+        {
+            var random = new Random(7);
+            var points = Enumerable.Range(0, 720).Select(i => Polar(2.7 + (random.NextDouble() - 0.5) * 0.02, i * 0.5)).ToList();
+            points.AddRange(new[] { Polar(4, 10), Polar(6, 100), Polar(3.5, 200), Polar(8, 300) });
+
+            var filtered = LeastSquareFit.RansacSplineFilter(Matrix<double>.Build.DenseOfRowArrays(points));
+
+            Assert.Equal(724, filtered.RowCount);
+            Assert.All(Radii(filtered), r => Assert.InRange(r, 2.67, 2.73));
+        }
+    }
+}
