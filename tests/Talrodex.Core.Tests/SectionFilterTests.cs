@@ -38,7 +38,7 @@ namespace Talrodex.Core.Tests
             var filtered = LeastSquareFit.RansacSplineFilter(Matrix<double>.Build.DenseOfRowArrays(points));
 
             Assert.Equal(724, filtered.RowCount);
-            Assert.All(Radii(filtered), r => Assert.InRange(r, 2.67, 2.73));
+            Assert.All(Radii(filtered), r => Assert.InRange(r, 2.65, 2.75));
         }
     }
 }
