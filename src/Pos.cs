@@ -618,8 +618,8 @@ namespace Talrodex.Core
             //读取POS文件
             string[] lines = File.ReadAllLines(posFilePathName);
             int rowSize = lines.Length;
-            // The rotation is converted to radians for the coordinate rotation below. The heading
-            // then receives that radian value added to degrees.
+            // The rotation is converted to radians for the coordinate rotation below. The heading,
+            // in degrees, takes the rotation back in degrees.
             rotateAngle = rotateAngle / 180.0 * Math.PI;
 
             // This is only a warning. Short files are still loaded.
@@ -664,7 +664,7 @@ namespace Talrodex.Core
                     X[i] = offsetN + scale * (Math.Cos(rotateAngle) * x - Math.Sin(rotateAngle) * y);
                     Y[i] = offsetE + scale * (Math.Sin(rotateAngle) * x + Math.Cos(rotateAngle) * y);
                     Z[i] = offsetH + z;
-                    HeadAngle[i] = headAngle + rotateAngle;
+                    HeadAngle[i] = headAngle + rotateAngle / Math.PI * 180;
                     RollAngle[i] = rollAngle;
                     PitchAngle[i] = pitchAngle;
                     Latitude[i] = latitude;
