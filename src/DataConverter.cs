@@ -61,9 +61,8 @@ namespace Talrodex.Core
     public class CurrentTypeCheckConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) {
-            // The == here compares object references, so boxed value types never compare equal
-            // even when their values are the same.
-            return parameter == value;
+            // Compares by value, so boxed enums and numbers equal their parameter.
+            return Equals(parameter, value);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) {

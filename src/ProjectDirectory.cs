@@ -169,10 +169,10 @@ namespace Talrodex.Core
             Tag[] tags;
             try
             {
-                // Only the first .Tag file that is not hidden is read. A parse failure, or no
+                // Only the first .tag file that is not hidden is read. A parse failure, or no
                 // matching file at all, leaves tags as null rather than throwing, so the scan
                 // still loads without ring numbers.
-                tags = Tag.DeserializeFromTagFile(directory.GetFiles("*.Tag").FirstOrDefault(tag => !tag.Attributes.HasFlag(FileAttributes.Hidden))?.FullName)?.ToArray();
+                tags = Tag.DeserializeFromTagFile(directory.GetFiles("*.tag").FirstOrDefault(tag => !tag.Attributes.HasFlag(FileAttributes.Hidden))?.FullName)?.ToArray();
             }
             catch
             {

@@ -505,8 +505,7 @@ namespace Talrodex.Core
                 tagTmp = tagTmp.OrderBy(tag => tag.FileIndex).ThenByDescending(tag => tag.ColIndex).ToList();
             }
             List<Tag> tagListAi = new List<Tag>();
-            // The first detection is always kept. The last detection is never added, because the
-            // loop stops at Count - 2 and adds only nowTag.
+            // The first detection is always kept, the middle ones in the loop, and the last after it.
             tagListAi.Add(tagTmp.FirstOrDefault());
             //依次检查相邻间隔，如果下一个间隔离上一个间隔的距离大于20%，则需要插值中间空缺环
             //如果小于20%，则不管，因为上一个间隔可能偏移，影响到下一个间隔的值，导致计算结果不精确
@@ -561,6 +560,7 @@ namespace Talrodex.Core
                     }
                 }
             }
+            tagListAi.Add(tagTmp.Last());
             foreach (var t in tagListAi)
             {
                 // A row of -1 from the AI file marks a ring with no usable row. The marker is kept
