@@ -56,10 +56,6 @@ namespace Talrodex.Core
         public static List<int> ExtractRingGapColIndex(ProjectDirectory projectDirectory, int minRow, int maxRow, int minBoltCount, double threshold)
         {
             var gaps = new List<int>();
-            if (!projectDirectory.RingTemplateFile.Exists)
-            {
-                return gaps;
-            }
             using var template = Cv2.ImRead(projectDirectory.RingTemplateFile.FullName, ImreadModes.Grayscale);
             var mileageOrder = projectDirectory.ScanOrder.ToMileageOrder();
             var cols = new List<int>();

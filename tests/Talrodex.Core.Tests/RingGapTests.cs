@@ -7,7 +7,9 @@ namespace Talrodex.Core.Tests
     public class RingGapTests
     {
         /// <summary>
-        /// Draws a grey bolt image with a column of bolt holes at each given centre column.
+        /// Draws a grey bolt image with a column of bolt holes at each given centre column. It is
+        /// stored as PNG data under the .jpg name (ImRead goes by content): OpenCvSharp's JPEG codec
+        /// crashes in a Mono process where System.Drawing has loaded the system libjpeg.
         /// </summary>
         private static void DrawBoltImage(string file, params (int Col, int Count)[] columns)
         {
@@ -15,7 +17,7 @@ namespace Talrodex.Core.Tests
             foreach (var (col, count) in columns)
                 for (int i = 0; i < count; i++)
                     Cv2.Circle(image, new Point(col, 20 + i * 35), 6, Scalar.Black, -1);
-            Cv2.ImWrite(file, image);
+            File.WriteAllBytes(file, image.ImEncode(".png"));
         }
 
         [Fact]

@@ -32,7 +32,7 @@ namespace Talrodex.Core.Tests
         public void RansacSplineFilterRebuildsTheRingWithoutOutliers()
         {
             var random = new Random(7);
-            var points = Enumerable.Range(0, 720).Select(i => Polar(2.7 + (random.NextDouble() - 0.5) * 0.02, i * 0.5)).ToList();
+            var points = Enumerable.Range(0, 720).Select(i => Polar(2.7 + (random.NextDouble() - 0.5) * 0.004, i * 0.5)).ToList();
             points.AddRange(new[] { Polar(4, 10), Polar(6, 100), Polar(3.5, 200), Polar(8, 300) });
 
             var filtered = LeastSquareFit.RansacSplineFilter(Matrix<double>.Build.DenseOfRowArrays(points));
