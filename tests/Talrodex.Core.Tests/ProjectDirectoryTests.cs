@@ -87,7 +87,8 @@ namespace Talrodex.Core.Tests
             var merged = project.GetOrderedMergeOrthoImageFiles();
             Assert.Equal(new[] { 12000.0, 12200 }, merged.Select(m => m.StartMileage));
             Assert.Equal(12300, merged[1].EndMileage);
-            Assert.Equal((12345.0, 12345.0), (new OrthoImageInfo("12345.png").StartMileage, new OrthoImageInfo("12345.png").EndMileage));
+            var ringImage = new OrthoImageInfo("12345.png");
+            Assert.Equal((12345.0, 12345.0), (ringImage.StartMileage, ringImage.EndMileage));
             Assert.Null(project.GetOrderedMergeOrthoImageFiles(dir.Combine("missing")));
         }
 
