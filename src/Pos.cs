@@ -235,10 +235,10 @@ namespace Talrodex.Core
                 rollAngle = RollAngleSpline.Interpolate(gpsSecond);
                 pitchAngle = PitchAngleSpline.Interpolate(gpsSecond);
                 // Heading is taken from the nearest sample rather than from its spline. The index
-                // assumes evenly spaced samples: gpsSecond's fraction of the span times the count.
-                // Example: 1000 samples over 100 s with a query 50 s in gives index 500.
-                // ElementAtOrDefault yields 0 past either end, which makes the heading 360.
-                int secondIndex = (int)((gpsSecond - TimeData.First()) / (TimeData.Last() - TimeData.First()) * TimeData.Count());
+                // assumes evenly spaced samples: gpsSecond's fraction of the span times the
+                // Count - 1 intervals. Example: 1001 samples over 100 s with a query 50 s in gives
+                // index 500. ElementAtOrDefault yields 0 past either end, which makes the heading 360.
+                int secondIndex = (int)((gpsSecond - TimeData.First()) / (TimeData.Last() - TimeData.First()) * (TimeData.Count() - 1));
                 headAngle = 360 - HeadAngle.ElementAtOrDefault(secondIndex);
                 longtitude = LongtitudeSpline.Interpolate(gpsSecond);
                 latitude = LatitudeSpline.Interpolate(gpsSecond);
@@ -254,12 +254,12 @@ namespace Talrodex.Core
         double CalculateHeadAngle(Point3D fromPoint, Point3D toPoint)
         {
             // The reference vector is north, with (east, north) as the axes. The result comes back
-            // in degrees in the range [0, 360).
+            // clockwise in degrees in the range [0, 360).
             Vector2D v0 = new Vector2D(0, 1);
             Point2D pt_f = new Point2D(fromPoint.Y, fromPoint.X);
             Point2D pt_t = new Point2D(toPoint.Y, toPoint.X);
             Vector2D v = pt_f.VectorTo(pt_t);
-            double headAngle = v0.SignedAngleTo(v, true, true).Degrees;
+            double headAngle = v0.SignedAngleTo(v, true, false).Degrees;
             return headAngle;
         }
         double CalculatePitchAngle(Point3D fromPoint, Point3D toPoint)
@@ -437,8 +437,8 @@ namespace Talrodex.Core
                     {
                         //航向角，或超高量
                         double superelevation = Convert.ToDouble(temp[4]);
-                        // Math.Atan returns radians, and 270 is added to that radian value.
-                        double rollAngle = Math.Atan(superelevation / standardGauge) + 270;
+                        // The roll is the superelevation's angle over the gauge, in degrees.
+                        double rollAngle = Math.Atan(superelevation / standardGauge) / Math.PI * 180;
                         d = new Vector3D(double.NaN, rollAngle, double.NaN);
                     }
                     if (columns == 7)
@@ -579,6 +579,11 @@ namespace Talrodex.Core
                     pitchAngleList = pts.Select(track => track.Attitude.Z).ToList();
                 }
 
+                // Headings wrap at north, so each is unwrapped to within 180 of the one before it
+                // and the spline turns the short way.
+                for (int i = 1; i < headAngleList.Count; i++)
+                    headAngleList[i] -= 360 * Math.Round((headAngleList[i] - headAngleList[i - 1]) / 360);
+
                 // All three angle lists must hold exactly n values, or the Akima construction
                 // below throws and the outer catch reports it.
                 HeadAngle = Vector<double>.Build.DenseOfEnumerable(headAngleList);
@@ -643,8 +648,8 @@ namespace Talrodex.Core
                     return;
                 }
                 StartDateTime = start; EndDateTime = end;
-                // Vectors are sized to every line, so lines that fail to parse stay at zero time.
-                // That breaks the sorted order InterpolateAkimaSorted relies on.
+                // Vectors are sized to every line and cut to the records that parse, so a line
+                // that fails to parse leaves no zero time in the sorted order.
                 TimeData = Vector<double>.Build.Dense(rowSize, 0); Z = Vector<double>.Build.Dense(rowSize, 0);
                 X = Vector<double>.Build.Dense(rowSize, 0); Y = Vector<double>.Build.Dense(rowSize, 0);
                 Latitude = Vector<double>.Build.Dense(rowSize, 0); Longtitude = Vector<double>.Build.Dense(rowSize, 0);
@@ -652,6 +657,7 @@ namespace Talrodex.Core
                 RollAngle = Vector<double>.Build.Dense(rowSize, 0);
                 PitchAngle = Vector<double>.Build.Dense(rowSize, 0);
 
+                int count = 0;
                 for (int i = 0; i < lines.Length; i++)
                 {
                     var record = lines[i];
@@ -659,17 +665,22 @@ namespace Talrodex.Core
                     if (!parseResult)
                         continue;
                     //GPS秒
-                    TimeData[i] = time;
+                    TimeData[count] = time;
                     //东北天
-                    X[i] = offsetN + scale * (Math.Cos(rotateAngle) * x - Math.Sin(rotateAngle) * y);
-                    Y[i] = offsetE + scale * (Math.Sin(rotateAngle) * x + Math.Cos(rotateAngle) * y);
-                    Z[i] = offsetH + z;
-                    HeadAngle[i] = headAngle + rotateAngle / Math.PI * 180;
-                    RollAngle[i] = rollAngle;
-                    PitchAngle[i] = pitchAngle;
-                    Latitude[i] = latitude;
-                    Longtitude[i] = longtitude;
+                    X[count] = offsetN + scale * (Math.Cos(rotateAngle) * x - Math.Sin(rotateAngle) * y);
+                    Y[count] = offsetE + scale * (Math.Sin(rotateAngle) * x + Math.Cos(rotateAngle) * y);
+                    Z[count] = offsetH + z;
+                    HeadAngle[count] = headAngle + rotateAngle / Math.PI * 180;
+                    RollAngle[count] = rollAngle;
+                    PitchAngle[count] = pitchAngle;
+                    Latitude[count] = latitude;
+                    Longtitude[count] = longtitude;
+                    count++;
                 }
+                Vector<double> Records(Vector<double> v) => v.SubVector(0, count);
+                TimeData = Records(TimeData); X = Records(X); Y = Records(Y); Z = Records(Z);
+                Latitude = Records(Latitude); Longtitude = Records(Longtitude);
+                HeadAngle = Records(HeadAngle); RollAngle = Records(RollAngle); PitchAngle = Records(PitchAngle);
             }
             catch (Exception e)
             {

@@ -14,7 +14,7 @@ namespace Talrodex.Core.Tests
 
         /// <summary>
         /// Writes an IE track of 2000 records at 10 Hz, heading north at 1 m/s with heading 30,
-        /// roll 1 and pitch 2 degrees.
+        /// roll 1 and pitch 2 degrees, closed by a non-record line as an export is.
         /// </summary>
         private static string WriteIeTrack(TempDirectory dir)
         {
@@ -28,7 +28,7 @@ namespace Talrodex.Core.Tests
                     $"{utc.Year} {utc.Month} {utc.Day} {utc.Hour} {utc.Minute} {utc.Second + utc.Millisecond / 1000.0:F1} {week} {gps - week * 604800.0:F1} {30 + i * 1e-4} {120 + i * 1e-4} 20 {3000000 + i * 0.1} 500000 30 1 2"));
             }
             string file = dir.Combine("track.txt");
-            File.WriteAllLines(file, lines);
+            File.WriteAllLines(file, lines.Append("END OF TRAJECTORY"));
             return file;
         }
 
@@ -56,6 +56,9 @@ namespace Talrodex.Core.Tests
             Assert.Equal(2, pitch, 6);
             Assert.Equal(120.10005, lon, 6);
             Assert.Equal(30.10005, lat, 6);
+            pos.InterpolateAtUtcTime(Start.AddMilliseconds(199900), out double lastHead, out _, out _, out _, out _);
+            Assert.Equal(360 - (30 + 90), lastHead, 6);
+            Assert.Equal(2000, pos.X.Count);
             var points = pos.GetDownSampledPoints(100);
             Assert.Equal(100, points.Count);
             Assert.Equal(120.002, points[1].X, 4);
@@ -77,8 +80,27 @@ namespace Talrodex.Core.Tests
             var ct7 = imported.InterpolateAtMileage(20);
             Assert.Equal(new[] { 315, 1.5, 0.3 }, new[] { ct7.Head, ct7.Roll, ct7.Pitch }.Select(v => Math.Round(v, 6)));
             Assert.Equal(270, superelevated.InterpolateAtMileage(70).Head, 6);
+            Assert.Equal(Math.Atan(0.1 / 1.435) * 180 / Math.PI, superelevated.InterpolateAtMileage(70).Roll, 6);
             Assert.Null(derived.InterpolateAtMileage(100.5));
             Assert.Null(derived.InterpolateAtMileage(-1));
+        }
+
+        [Fact]
+        public void TrkHeadingTurnsThroughEastAndNorthWithoutAJump()
+        {
+            using var dir = new TempDirectory();
+            // A 400 m curve turning left from a heading of 100 through east and north to 350.
+            const double radius = 400;
+            double Theta(double m) => -100 * Math.PI / 180 + m / radius;
+            string file = dir.Combine("curve.trk");
+            File.WriteAllLines(file, new[] { "mileage x y z" }.Concat(Enumerable.Range(0, 768)
+                .Select(m => FormattableString.Invariant($"{m} {radius * Math.Sin(Theta(m))} {radius * Math.Cos(Theta(m))} 10"))));
+
+            var pos = new Pos(file);
+
+            // Each chord's heading is stored at its start, so it is the heading half a metre on.
+            foreach (double mileage in new[] { 69.5, 697.5 })
+                Assert.Equal(360 + Theta(mileage + 0.5) * 180 / Math.PI, pos.InterpolateAtMileage(mileage).Head, 6);
         }
 
         [Fact]
