@@ -15,6 +15,23 @@ namespace Talrodex.Core
     /// </summary>
     public static class BigTiffIO
     {
+        private static readonly Tiff.TiffExtendProc parentExtender;
+
+        // LibTiff knows the two GeoTIFF tags only once they are registered, so every Tiff opened
+        // from here on gets them, and the extender they replace still runs after them.
+        static BigTiffIO()
+        {
+            parentExtender = Tiff.SetTagExtender(tiff =>
+            {
+                tiff.MergeFieldInfo(new[]
+                {
+                    new TiffFieldInfo(TiffTag.GEOTIFF_MODELPIXELSCALETAG, TiffFieldInfo.Variable, TiffFieldInfo.Variable, TiffType.DOUBLE, FieldBit.Custom, true, true, "ModelPixelScaleTag"),
+                    new TiffFieldInfo(TiffTag.GEOTIFF_MODELTIEPOINTTAG, TiffFieldInfo.Variable, TiffFieldInfo.Variable, TiffType.DOUBLE, FieldBit.Custom, true, true, "ModelTiepointTag"),
+                }, 2);
+                parentExtender?.Invoke(tiff);
+            });
+        }
+
         public static void AddGeoTagInfoToTiff(Tiff bigTiff)
         {
             bigTiff.SetField(TiffTag.COPYRIGHT, "TALRODEX SOFTWARE SAMPLE SPATIAL");

@@ -60,6 +60,11 @@ namespace Talrodex.Core.Tests
 
             Assert.True(BigTiffIO.BigTiffMosaicFor1Band8Bit(new List<string> { Tif("a.tif", 3, 1, (x, y, s) => 10 + x + 100 * y), Tif("b.tif", 2, 1, (x, y, s) => 50 + x) }, output));
             Assert.Equal(new byte[] { 110, 111, 112, 50, 51 }, Row(output, 1));
+            using (var mosaic = Tiff.Open(output, "r"))
+            {
+                Assert.Equal(new[] { 1.0, 1, 0 }, mosaic.GetField(TiffTag.GEOTIFF_MODELPIXELSCALETAG)[1].ToDoubleArray());
+                Assert.Equal(new double[6], mosaic.GetField(TiffTag.GEOTIFF_MODELTIEPOINTTAG)[1].ToDoubleArray());
+            }
 
             Assert.True(BigTiffIO.BigTiffMosaicFor1Band16Bit(new List<string> { Tif("a16.tif", 2, 1, (x, y, s) => 1000 + x, 16), Tif("b16.tif", 2, 1, (x, y, s) => 2000 + x, 16) }, output));
             Assert.Equal(new[] { 1000, 1001, 2000, 2001 }, Enumerable.Range(0, 4).Select(i => (int)BitConverter.ToUInt16(Row(output, 0), i * 2)));
