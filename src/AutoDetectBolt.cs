@@ -32,9 +32,11 @@ namespace Talrodex.Core
                 {
                     bestInliers = inliers;
                     // Draws needed for an all-inlier sample with the given probability, at the best
-                    // inlier share so far.
+                    // inlier share so far. A share so small that 1 - allInlier rounds to 1 gives no
+                    // usable bound, and the draws go on to maxIterations.
                     double allInlier = Math.Pow((double)inliers.Length / x.Length, minSampleCount);
-                    neededIterations = allInlier >= 1 ? 0 : Math.Log(1 - probability) / Math.Log(1 - allInlier);
+                    double logOutlier = Math.Log(1 - allInlier);
+                    neededIterations = allInlier >= 1 ? 0 : logOutlier < 0 ? Math.Log(1 - probability) / logOutlier : double.PositiveInfinity;
                 }
             }
             model = Fit.Polynomial(bestInliers.Select(i => x[i]).ToArray(), bestInliers.Select(i => y[i]).ToArray(), polynomialDegree);

@@ -56,11 +56,11 @@ namespace Talrodex.Core
             double p = (PointToPointDistance(lineX1, lineY1, lineX2, lineY2) +
                         PointToPointDistance(pointX0, pointY0, lineX1, lineY1) +
                         PointToPointDistance(pointX0, pointY0, lineX2, lineY2)) / 2;
-            // For nearly collinear points rounding can make the product slightly negative, and
-            // Math.Sqrt then returns NaN.
-            double triangleArea = Math.Sqrt(p * (p - PointToPointDistance(lineX1, lineY1, lineX2, lineY2)) *
+            // For nearly collinear points rounding can make the product slightly negative, so it
+            // is taken as 0 there and the area is 0 rather than NaN.
+            double triangleArea = Math.Sqrt(Math.Max(0, p * (p - PointToPointDistance(lineX1, lineY1, lineX2, lineY2)) *
                                             (p - PointToPointDistance(pointX0, pointY0, lineX1, lineY1)) *
-                                            (p - PointToPointDistance(pointX0, pointY0, lineX2, lineY2)));
+                                            (p - PointToPointDistance(pointX0, pointY0, lineX2, lineY2))));
 
             //利用三角形面积公式S=1/2*a*H,反算H。
             result = 2 * triangleArea / PointToPointDistance(lineX1, lineY1, lineX2, lineY2); //高即是所要求的最短距离

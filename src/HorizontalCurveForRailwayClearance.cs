@@ -129,12 +129,12 @@ namespace Talrodex.Core
                 var leftMaxMileage = Math.Max(this.LineStartMileage, this.LineEndMileage);
                 var rightMaxMileage = Math.Max(this.LeftCurveStartMileage, this.LeftCurveEndMileage);
                 var rigMax = Math.Max(this.RightCurveStartMileage, this.RightCurveEndMileage);
-                var min = Math.Min(Math.Min(leftMinMileage, rightMinMileage), rig);
-                var max = Math.Max(Math.Max(leftMaxMileage, rightMaxMileage), rigMax);
+                var min = Math.Round(Math.Min(Math.Min(leftMinMileage, rightMinMileage), rig), 2);
+                var max = Math.Round(Math.Max(Math.Max(leftMaxMileage, rightMaxMileage), rigMax), 2);
                 //起点1****.**
                 double minm = Math.Floor(min / 1000.0);
-                // Rounding can turn 999.996 into "1000.00" while the kilometre part stays
-                // unchanged.
+                // Both chainages are rounded to the 2 decimals shown before the kilometres are split
+                // off, so 21999.996 gives "K22+000.00".
                 var point1 = Math.Round(min - minm * 1000, 2).ToString("000.00");
                 //终点1****.**
                 double maxm = Math.Floor(max / 1000.0);

@@ -116,13 +116,14 @@ namespace Talrodex.Core
         /// <summary>
         /// 构造函数
         /// </summary>
-        public ScannerWorkStatus(Scanner type, ScanMode mode, ScanOrder order, ScanObjectCode code, int colorType, int originalScanPointNumber, double scanAngle) {
-            // ScanAngle and the four enum settings have no setter, so they can only be set here.
+        public ScannerWorkStatus(Scanner scannerType, ScanMode scanMode, ScanOrder scanOrder, ScanObjectCode objectCode, int colorType, int originalScanPointNumber, double scanAngle) {
+            // ScanAngle and the four enum settings have no setter, so they can only be set here;
+            // the parameters carry their properties' names, which is how Json.NET fills them.
             // ColorType and the point count stay writable afterwards.
-            ScannerType = type;
-            ScanMode = mode;
-            ScanOrder = order;
-            ObjectCode = code;
+            ScannerType = scannerType;
+            ScanMode = scanMode;
+            ScanOrder = scanOrder;
+            ObjectCode = objectCode;
             ColorType = colorType;
             OriginalScanPointNumber = originalScanPointNumber;
             ScanAngle = scanAngle;

@@ -325,9 +325,10 @@ namespace Talrodex.Core
             // km toward zero.
             int km = (int)Math.Truncate(mileage) / 1000;
             double decimalValue = mileage - km * 1000;
-            // If rounding would show 1000 metres, the value rolls over to the next km. For
-            // example, 12999.9995 becomes "K13+000.00" instead of "K12+1000.00".
-            if (1000 - decimalValue < 0.001)
+            // If the metres, rounded to the precision shown (at most 5 decimals), reach 1000, the
+            // value rolls over to the next km. For example, 12999.996 at 2 decimals becomes
+            // "K13+000.00" instead of "K12+1000.00".
+            if (Math.Round(decimalValue, Math.Min(precsion, 5)) >= 1000)
             {
                 decimalValue = 0;
                 km++;

@@ -40,5 +40,20 @@ namespace Talrodex.Core.Tests
             Assert.Equal(724, filtered.RowCount);
             Assert.All(Radii(filtered), r => Assert.InRange(r, 2.65, 2.75));
         }
+
+        [Fact]
+        public void RansacDrawsOnWhenTheFirstShareGivesNoBound()
+        {
+            // A first draw that takes in an outlier fits about its own 8 points of 2000, and
+            // (8 / 2000)^8 leaves no usable bound on the draws. A probability of 0.99999 leaves
+            // RANSAC's own chance of missing out of the test.
+            var random = new Random(5);
+            var x = Enumerable.Range(0, 2000).Select(i => -1.5 + 3.0 * i / 2000).ToArray();
+            var y = x.Select((v, i) => i % 5 < 3 ? v * v * v - v : 2e4 * (random.NextDouble() - 0.5)).ToArray();
+
+            double score = AutoDetectBolt.RansacPolynomialFit(x, y, out _, out _, 7, 8, 0.01, 100000, 0.99999);
+
+            Assert.Equal(0.6, score);
+        }
     }
 }

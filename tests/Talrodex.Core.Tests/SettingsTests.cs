@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Talrodex.Core.Tests
@@ -24,6 +25,9 @@ namespace Talrodex.Core.Tests
             Assert.Equal(0.05 * Math.PI / 180, status.ScanRadInterval, 12);
             status.OriginalScanPointNumber = 0;
             Assert.Equal(0, status.ScanRadInterval);
+            var saved = new ScannerWorkStatus(Scanner.Leica, ScanMode.Mobile3D_Rear, ScanOrder.MileDescRingAsc, ScanObjectCode.Horseshoe, 1, 7200, 360);
+            var read = JsonConvert.DeserializeObject<ScannerWorkStatus>(JsonConvert.SerializeObject(saved));
+            Assert.Equal((Scanner.Leica, ScanMode.Mobile3D_Rear, ScanOrder.MileDescRingAsc, ScanObjectCode.Horseshoe), (read.ScannerType, read.ScanMode, read.ScanOrder, read.ObjectCode));
         }
 
         [Fact]
@@ -37,7 +41,7 @@ namespace Talrodex.Core.Tests
                 LeftMinCurveRadius = 800, RightMinCurveRadius = 0,
             };
             Assert.Equal(11000, curve.MinMileage);
-            Assert.Equal("K11+000.00-K13+1000.00", curve.StartEndMileage);
+            Assert.Equal("K11+000.00-K14+000.00", curve.StartEndMileage);
             Assert.Equal(1500.5 + 200 + 2699.996, curve.TotalMileage, 6);
             Assert.Equal(800, curve.MinRadius);
             curve.RightMinCurveRadius = 600;

@@ -28,6 +28,8 @@ namespace Talrodex.Core.Tests
             Assert.Equal(0, Distance.PointToPolylineDistance(4, 3, polyline));
             Assert.Equal(5, Distance.PointToPolylineDistance(-3, -4, polyline), 9);
             Assert.Equal(1, Distance.PointToPolylineDistance(4, 4, polyline), 9);
+            var bent = new List<Point> { new Point(0, 0), new Point(3, 1), new Point(3, 4) };
+            Assert.All(Enumerable.Range(1, 999).Select(i => i / 1000.0), t => Assert.Equal(0, Distance.PointToPolylineDistance(3 * t, t, bent), 6));
             Assert.Equal(5, Distance.PointToPolylineDistance(7, 4, new List<Point> { new Point(4, 0), new Point(4, 0) }), 9);
             Assert.Equal(double.MaxValue, Distance.PointToPolylineDistance(0, 0, new List<Point> { new Point(1, 1) }));
             Assert.Equal(5, Distance.PointToPointDistance(0, 0, 3, 4));

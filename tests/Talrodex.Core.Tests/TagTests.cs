@@ -22,7 +22,8 @@ namespace Talrodex.Core.Tests
             Assert.Equal("K12+345.6780", Tag.ConvertFormatMileageString(12345.678, 4, 4));
             Assert.Equal("K12+345.67800", Tag.ConvertFormatMileageString(12345.678, 4, 5));
             Assert.Equal("K12+346", Tag.ConvertFormatMileageString(12345.678, 4, 10));
-            Assert.Equal("K13+000.00", Tag.ConvertFormatMileageString(12999.9995, 4));
+            Assert.Equal("K13+000.00", Tag.ConvertFormatMileageString(12999.996, 4));
+            Assert.Equal("K12+999.9995", Tag.ConvertFormatMileageString(12999.9995, 4, 4));
             Assert.Equal("", Tag.ConvertFormatMileageString(double.NaN, 0));
             Assert.Equal("ZDK12+345.68", new MileStone { Mileage = 12345.678, LineUpDown = 1 }.MileageFormatString);
             Assert.Equal("左线,0057环", Tag.ConvertFormatRingNumberString(57, LineCode.Left));
