@@ -106,7 +106,8 @@ namespace Accord.Collections
                 if (found.Count > count)
                     found.Remove(found.Max);
             }
-            double offset = position[depth % dimensions] - nodes[index].Position[depth % dimensions];
+            int axis = depth % dimensions;
+            double offset = position[axis] - nodes[index].Position[axis];
             bool lowerFirst = offset < 0;
             Search(position, lowerFirst ? start : middle + 1, lowerFirst ? middle : end, depth + 1, found, count, radius);
             double bound = found.Count < count ? radius : System.Math.Min(radius, found.Max.Distance);
