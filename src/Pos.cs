@@ -296,11 +296,12 @@ namespace Talrodex.Core
                 else
                 {
                     // Example with the defaults: at R = 500 this gives 11.8*80*80/500/1000 ≈
-                    // 0.151. The sign is set by whether the heading grows along the curve.
+                    // 0.151. The sign is set by whether the heading grows along the curve, the
+                    // turn taken as the heading difference within ±180 so it holds across north.
                     double value = scale * maxVelocity * maxVelocity / R / 1000;
                     double a1 = CalculateHeadAngle(fromPoint, middlePoint);
                     double a2 = CalculateHeadAngle(middlePoint, endPoint);
-                    if (a1 < a2)
+                    if (Math.IEEERemainder(a2 - a1, 360) > 0)
                         value = -1 * Math.Abs(value);
                     else
                         value = Math.Abs(value);

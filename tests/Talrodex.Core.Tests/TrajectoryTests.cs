@@ -98,9 +98,13 @@ namespace Talrodex.Core.Tests
 
             var pos = new Pos(file);
 
-            // Each chord's heading is stored at its start, so it is the heading half a metre on.
+            // Each chord's heading is stored at its start, so it is the heading half a metre on;
+            // the roll of a curve of one radius keeps its sign and size through both crossings.
             foreach (double mileage in new[] { 69.5, 697.5 })
+            {
                 Assert.Equal(360 + Theta(mileage + 0.5) * 180 / Math.PI, pos.InterpolateAtMileage(mileage).Head, 6);
+                Assert.Equal(pos.InterpolateAtMileage(300).Roll, pos.InterpolateAtMileage(mileage).Roll, 6);
+            }
         }
 
         [Fact]
