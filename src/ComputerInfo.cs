@@ -13,18 +13,19 @@ namespace Talrodex.Core
 
         /// <summary>
         /// Field order and widths must match the native structure, because the call fills it by
-        /// layout.
+        /// layout. The size fields are pointer-sized, 4 bytes in a 32-bit process and 8 in a
+        /// 64-bit one.
         /// </summary>
         public struct MemoryInfo
         {
             public uint Length;
             public uint MemoryLoad;
-            public UInt64 TotalPhysical;
-            public UInt64 AvailablePhysical;
-            public UInt64 TotalPageFile;
-            public UInt64 AvailablePageFile;
-            public UInt64 TotalVirtual;
-            public UInt64 AvailableVirtual;
+            public UIntPtr TotalPhysical;
+            public UIntPtr AvailablePhysical;
+            public UIntPtr TotalPageFile;
+            public UIntPtr AvailablePageFile;
+            public UIntPtr TotalVirtual;
+            public UIntPtr AvailableVirtual;
         }
 
         public static double GetComputerAvailableMemoryGb()
@@ -32,7 +33,7 @@ namespace Talrodex.Core
             MemoryInfo info = new MemoryInfo();
             GlobalMemoryStatus(ref info);
             // Bytes to gigabytes by dividing by 1024 three times, e.g. 8589934592 bytes gives 8.0.
-            return info.AvailablePhysical / 1024.0 / 1024 / 1024;
+            return (ulong)info.AvailablePhysical / 1024.0 / 1024 / 1024;
         }
     }
 }

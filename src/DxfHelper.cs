@@ -106,7 +106,7 @@ namespace Talrodex.Core
                         var routeFilePathName = routeFilePathNames[i];
                         var fileName = Path.GetFileNameWithoutExtension(routeFilePathName);
 
-                        StreamReader sr = File.OpenText(routeFilePathName);
+                        using StreamReader sr = File.OpenText(routeFilePathName);
                         Layer layer = new Layer(fileName);
                         // Layer colours start at palette index 1, so the first file does not use
                         // red.
@@ -150,15 +150,13 @@ namespace Talrodex.Core
                         sr.Close();
                     }
                     dxf.Save(dxfFileName, true);
+                    // Success is reported only once the file is saved.
+                    YMessageBox.ShowWindow("生成IE解算轨迹DXF文件！", true);
+                    Process.Start(defaultRouteDirectory);
                 }
                 catch (Exception ex)
                 {
                     YMessageBox.ShowWindow(ex.Message + "\n" + line, true);
-                }
-                finally
-                {
-                    YMessageBox.ShowWindow("生成IE解算轨迹DXF文件！", true);
-                    Process.Start(defaultRouteDirectory);
                 }
             });
         }

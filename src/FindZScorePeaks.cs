@@ -82,11 +82,11 @@ namespace Talrodex.Core
             return mean;
         }
 
-        // Takes a list of double and calculates standard deviation
+        // Takes a list of double and calculates standard deviation; fewer than two values give 0
         public static double StdDev(List<double> values)
         {
             double ret = 0;
-            if (values != null && values.Count() > 0)
+            if (values != null && values.Count() > 1)
             {
                 //Compute the Average
                 double avg = values.Average();

@@ -752,10 +752,10 @@ namespace Talrodex.Core
                             testPoint.Add(new Point2D(x, y));
                     }
                     // Each edge position is the median x of the weighted points inside a band of 3
-                    // × offset around the height, split at x = −0.7175.
+                    // × offset around the height, left of x = −0.7175 and right of x = 0.7175.
                     double? coordXLeft = testPoint.Where(pt => pt.X < -0.7175 &&
                     Math.Abs(pt.Y - height) <= offset * 3).Select(pt => pt.X).Median();
-                    double? coordXRight = testPoint.Where(pt => pt.X > -0.7175 &&
+                    double? coordXRight = testPoint.Where(pt => pt.X > 0.7175 &&
                     Math.Abs(pt.Y - height) <= offset * 3).Select(pt => pt.X).Median();
 
                     intersectHeightArcLength = Math.Abs(Math.Round((double)(coordXRight - coordXLeft), 3));

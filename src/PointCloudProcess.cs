@@ -5,6 +5,7 @@ using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
@@ -49,8 +50,9 @@ namespace Talrodex.Core
         /// <param name="points">二维或三维坐标</param>
         /// <param name="neighbor">指定的邻居点个数</param>
         /// <param name="eigenValuesTimes">最大最小特征值比值，比如5</param>
+        /// <param name="keptRows">given a list, it receives the index of each row that is kept</param>
         /// <returns>每一行为xy坐标和xy方向法向量</returns>
-        public static Matrix ComputeNormalVectorAndDeleteScatteredPoint(Matrix points, int neighbor = 500,double eigenValuesTimes = 5)
+        public static Matrix ComputeNormalVectorAndDeleteScatteredPoint(Matrix points, int neighbor = 500,double eigenValuesTimes = 5, List<int> keptRows = null)
         {
             List<double[]> res = new List<double[]>();
             KDTree<double> tree = KDTree.FromData<double>(points.ToRowArrays());
@@ -102,6 +104,7 @@ namespace Talrodex.Core
                         }
                     }
                     res.Add(new double[] { searchPoint[0], searchPoint[1], minEigenVector[0], minEigenVector[1] });
+                    keptRows?.Add(i);
                 }
             }
             return DenseMatrix.OfRowArrays(res);
@@ -172,7 +175,12 @@ namespace Talrodex.Core
             //对H奇异值分解
             var svd = H.Svd();
             //计算旋转矩阵
-            R = (DenseMatrix)svd.VT.Transpose().Multiply(svd.U.Transpose());
+            // A reflection (determinant -1) is turned into the nearest rotation by flipping the
+            // singular vector of the smallest singular value.
+            var V = svd.VT.Transpose();
+            if (V.Multiply(svd.U.Transpose()).Determinant() < 0)
+                V.SetColumn(V.ColumnCount - 1, -V.Column(V.ColumnCount - 1));
+            R = (DenseMatrix)V.Multiply(svd.U.Transpose());
             //计算平移分量
             t = (DenseMatrix)(target_center - R.Multiply(source_center));
         }
@@ -543,10 +551,17 @@ namespace Talrodex.Core
             Matrix target = (Matrix)targetPoints.Clone();
 
             //法向量作为两个点矩阵的后缀
-            source = source.Append(ComputeNormalVectorAndDeleteScatteredPoint((Matrix)source.SubMatrix(0, source.RowCount, 0, 2)
-                , 500, eigenValuesTimes: 5)) as DenseMatrix;
-            target = target.Append(ComputeNormalVectorAndDeleteScatteredPoint((Matrix)target.SubMatrix(0, target.RowCount, 0, 2)
-                , 500, eigenValuesTimes: 5)) as DenseMatrix;
+            // Only the XYZ of the rows whose normals pass the eigenvalue test are kept, so every
+            // row of source and target is XYZ and x, y, nx, ny, 7 wide.
+            Matrix AppendNormals(Matrix points)
+            {
+                List<int> keptRows = new List<int>();
+                Matrix normals = ComputeNormalVectorAndDeleteScatteredPoint((Matrix)points.SubMatrix(0, points.RowCount, 0, 2)
+                    , 500, eigenValuesTimes: 5, keptRows: keptRows);
+                return DenseMatrix.OfRowVectors(keptRows.Select(row => points.Row(row, 0, 3))).Append(normals) as DenseMatrix;
+            }
+            source = AppendNormals(source);
+            target = AppendNormals(target);
 
             Console.WriteLine(source.RowCount);
             Console.WriteLine(target.RowCount);
@@ -570,8 +585,7 @@ namespace Talrodex.Core
                     // Normals are recomputed after each transform because rotation changes their
                     // direction. Only XYZ, columns 0 to 2, is kept before the new normals are
                     // appended.
-                    source = source.SubMatrix(0, source.RowCount, 0, 3).Append(ComputeNormalVectorAndDeleteScatteredPoint((Matrix)source.SubMatrix(0,
-                        source.RowCount, 0, 2), 500, eigenValuesTimes: 5)) as DenseMatrix;
+                    source = AppendNormals(source);
                 }
                 double[] distance = new double[source.RowCount];
                 double[][] nearTargetPoint = new double[source.RowCount][];
@@ -920,14 +934,14 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static void WritePointsAsCsv(Matrix matrix, string outputPath)
         {
-            FileStream fs = new FileStream(outputPath, FileMode.Create);
-            StreamWriter str = new StreamWriter(fs);
+            using FileStream fs = new FileStream(outputPath, FileMode.Create);
+            using StreamWriter str = new StreamWriter(fs);
 
             for (int j = 0; j < matrix.RowCount; j++)
             {
-                // Values are written with the current culture's number format. In cultures that
-                // use a decimal comma, this makes the fields ambiguous with the separator.
-                str.WriteLine(string.Join(",", matrix.Row(j).ToArray()));
+                // Values are written in the invariant number format, so a decimal comma never
+                // clashes with the separator.
+                str.WriteLine(string.Join(",", matrix.Row(j).Select(value => value.ToString(CultureInfo.InvariantCulture))));
             }
             str.Flush();
             str.Close();
@@ -942,11 +956,11 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static void WritePointsAsCsv(Matrix matrix, string outputPath, int r, int g, int b)
         {
-            FileStream fs = new FileStream(outputPath, FileMode.Create);
-            StreamWriter str = new StreamWriter(fs);
+            using FileStream fs = new FileStream(outputPath, FileMode.Create);
+            using StreamWriter str = new StreamWriter(fs);
             for (int j = 0; j < matrix.RowCount; j++)
             {
-                str.WriteLine($"{matrix[j,0]},{matrix[j,1]},{matrix[j,2]},{r},{g},{b}");
+                str.WriteLine(FormattableString.Invariant($"{matrix[j,0]},{matrix[j,1]},{matrix[j,2]},{r},{g},{b}"));
             }
             str.Flush();
             str.Close();

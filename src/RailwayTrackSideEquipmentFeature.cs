@@ -35,7 +35,7 @@ namespace Talrodex.Core
                     throw new Exception($"文件不存在!");
                 }
 
-                using var fs = new FileStream(xlsFilePathName, FileMode.Open);
+                using var fs = new FileStream(xlsFilePathName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                 var workbook = new HSSFWorkbook(fs);
                 var sheet = workbook.GetSheetAt(0);
                 int rowNumber = sheet.LastRowNum + 1;
@@ -49,21 +49,22 @@ namespace Talrodex.Core
                         // Rows whose first cell is not an integer id are skipped.
                         if (!int.TryParse($"{row.GetCell(0)}", out var id)) { continue; }
 
-                        var category = row.GetCell(1).ToString();
-                        var type = row.GetCell(2).ToString();
+                        // A missing cell in columns 1 to 5 reads as an empty string.
+                        var category = $"{row.GetCell(1)}";
+                        var type = $"{row.GetCell(2)}";
 
-                        var name = row.GetCell(3).ToString();
+                        var name = $"{row.GetCell(3)}";
                         // Characters not allowed in Windows file names are replaced with '_', so
                         // Name can be used in a file name.
                         var invalidChars = new List<Char>() { '\\', '/', '*', '?', '"', '<', '>', '|', ':' };
                         name = invalidChars.Aggregate(name, (current, c) => current.Replace(c, '_'));
 
 
-                        var unit = row.GetCell(4).ToString();
-                        var department = row.GetCell(5).ToString();
-                        // A missing code cell gives null, and a missing colour cell gives -1.
+                        var unit = $"{row.GetCell(4)}";
+                        var department = $"{row.GetCell(5)}";
+                        // A missing code cell gives null, and a missing or empty colour cell gives -1.
                         var code = row.GetCell(6) == null ? null : $"{row.GetCell(6)}";
-                        var cadColorIndex = row.GetCell(7) == null ? (short)-1 : short.Parse($"{row.GetCell(7)}");
+                        var cadColorIndex = string.IsNullOrEmpty($"{row.GetCell(7)}") ? (short)-1 : short.Parse($"{row.GetCell(7)}");
 
                         var feature = new RailwayTrackSideEquipmentFeature()
                         {

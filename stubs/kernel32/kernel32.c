@@ -1,6 +1,7 @@
 /* Stand-in for the Win32 kernel32 GlobalMemoryStatus call that ComputerInfo imports, built as
  * libkernel32.so for Mono on Linux. It fills ComputerInfo.MemoryInfo's layout from /proc/meminfo
  * (MemTotal and MemAvailable), in bytes. */
+#include <stddef.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <string.h>
@@ -8,12 +9,12 @@
 typedef struct {
     uint32_t length;
     uint32_t memory_load;
-    uint64_t total_physical;
-    uint64_t available_physical;
-    uint64_t total_page_file;
-    uint64_t available_page_file;
-    uint64_t total_virtual;
-    uint64_t available_virtual;
+    size_t total_physical;
+    size_t available_physical;
+    size_t total_page_file;
+    size_t available_page_file;
+    size_t total_virtual;
+    size_t available_virtual;
 } memory_info;
 
 void GlobalMemoryStatus(memory_info *info)

@@ -123,6 +123,12 @@ namespace Talrodex.Core.Tests
             PointCloudProcess.Inverse(ref R, ref t);
             Assert.True((PointCloudProcess.Transformation3D(target, R, t) - source).FrobeniusNorm() < 1e-9);
 
+            // Noisy, nearly collinear points leave the SVD free to mirror; a rotation comes out.
+            var line = DenseMatrix.OfRowArrays(Enumerable.Range(0, 10).Select(i => new[] { i, 2.0 * i, 0.5 * i }));
+            var noisyLine = DenseMatrix.OfRowArrays(Enumerable.Range(0, 10).Select(i => new[] { i + 0.01 * random.NextDouble(), 2.0 * i + 0.01 * random.NextDouble(), 0.5 * i }));
+            PointCloudProcess.ComputeTransfomationBySvd(line, noisyLine, out R, out _);
+            Assert.Equal(1, R.Determinant(), 9);
+
             var moved2D = PointCloudProcess.Transformation2D(source, PointCloudProcess.GetTransformationFrom2DRt(Rotation2D(90), Rows(new[] { 1.0 }, new[] { 0.0 })));
             Assert.Equal(new[] { 1 - source[0, 1], source[0, 0], source[0, 2], 0 }.Select(v => Math.Round(v, 9)), moved2D.Row(0).Select(v => Math.Round(v, 9)));
         }
@@ -155,7 +161,10 @@ namespace Talrodex.Core.Tests
         public void Icp3DRecoversAKnownMove()
         {
             var random = new Random(6);
-            var target = DenseMatrix.OfRowArrays(Enumerable.Range(0, 2400).Select(i => new[] { 2.9 * Math.Cos(i * 0.15 * Math.PI / 180), 2.5 * Math.Sin(i * 0.15 * Math.PI / 180), random.NextDouble() }));
+            // An outline with an intensity column, and a cluster of scattered points whose normals
+            // fail the eigenvalue test, so their rows are dropped.
+            var target = DenseMatrix.OfRowArrays(Enumerable.Range(0, 2400).Select(i => new[] { 2.9 * Math.Cos(i * 0.15 * Math.PI / 180), 2.5 * Math.Sin(i * 0.15 * Math.PI / 180), random.NextDouble(), 100 })
+                .Concat(Enumerable.Range(0, 600).Select(i => new[] { 0.3 * random.NextDouble(), 0.3 * random.NextDouble(), random.NextDouble(), 50 })));
             var move = PointCloudProcess.GetTransformationFrom3DRt(
                 Rows(new[] { Math.Cos(0.02), -Math.Sin(0.02), 0 }, new[] { Math.Sin(0.02), Math.Cos(0.02), 0 }, new[] { 0, 0, 1.0 }), Rows(new[] { 0.03 }, new[] { -0.02 }, new[] { 0.0 }));
             var source = PointCloudProcess.Transformation3D(target, (Matrix)move.Inverse());
