@@ -480,7 +480,9 @@ namespace Talrodex.Core
                 var pitchAngleList = new List<double>();
                 var rollAngleList = new List<double>();
 
-                if (columns == 4 || (columns == 5 && !importHeadAngle))
+                // A five-column file holds superelevation and no heading or pitch, so both are
+                // derived from the track whatever the import flags say.
+                if (columns == 4 || columns == 5)
                 {
                     //航向角
                     try
@@ -506,10 +508,9 @@ namespace Talrodex.Core
                         YUI.WPF.YControls.YMessageBox.ShowWindow("计算航向角错误！\n" + e.Message, true);
                     }
                 }
-                // Roll is derived only when there is no attitude data at all. In the five-column
-                // case with importRollAngle false it is left empty, and building the spline would
-                // then fail.
-                if (columns == 4)
+                // Roll is derived when there is no attitude data at all, or when a five-column
+                // file's superelevation is not imported.
+                if (columns == 4 || (columns == 5 && !importRollAngle))
                 {
                     //横滚角
                     try
@@ -532,7 +533,7 @@ namespace Talrodex.Core
                         YUI.WPF.YControls.YMessageBox.ShowWindow("计算横滚角错误！\n" + e.Message, true);
                     }
                 }
-                if (columns == 4 || (columns == 5 && !importPitchAngle))
+                if (columns == 4 || columns == 5)
                 {
                     //纵倾角
                     try
@@ -555,7 +556,6 @@ namespace Talrodex.Core
                     }
                 }
                 // In the five-column layout, import uses the value derived from superelevation.
-                // With importHeadAngle true in that layout no heading list is built at all.
                 if (columns == 5 && importRollAngle)
                 {
                     try

@@ -117,6 +117,8 @@ namespace Talrodex.Core
         /// </summary>
         RangingDistance CalculateSegmentDislocation(Slice slice, RangingPoint pointF, double centerX, double centerY, int offset = 10)
         {
+            if (slice == null) { return null; }
+
             int revF = pointF.Row;
             int revSF = pointF.Row - offset;
             int revEF = pointF.Row + offset;
@@ -259,9 +261,8 @@ namespace Talrodex.Core
                     RangingPoint pf = Points[i];
                     RangingDistance distance = CalculateSegmentDislocation(slice, pf, cenX, cenY, 10);
                     Distances.Add(distance);
-                    // Set on every pass, so this type reports an update even if all five results
-                    // are null.
-                    update = true;
+                    // This type reports an update when at least one of the five results exists.
+                    if (distance != null) { update = true; }
                 }
             }
 

@@ -301,14 +301,14 @@ namespace Talrodex.Core
             var adjustH = 0.0;
             ControlPoint startPoint = null;
             ControlPoint endPoint = null;
-            // Last and First throw if no control point lies at or before, or at or after, GPSTime.
-            // The list must therefore bracket the scan time and be sorted by GpsDateTime.
+            // With no control point at or before, or at or after, GPSTime, no correction is made.
+            // The list must be sorted by GpsDateTime.
             if (controlPoints?.Count >= 2)
             {
                 // 时刻以前最近的控制点
-                startPoint = controlPoints?.Last(point4Check => point4Check.GpsDateTime <= this.GPSTime); //当前扫描时间大于控制点的扫描时间
+                startPoint = controlPoints?.LastOrDefault(point4Check => point4Check.GpsDateTime <= this.GPSTime); //当前扫描时间大于控制点的扫描时间
                 // 时刻以后最近的控制点
-                endPoint = controlPoints?.First(point4Check => point4Check.GpsDateTime >= this.GPSTime);  //当前扫描时间小于控制点的扫描时间
+                endPoint = controlPoints?.FirstOrDefault(point4Check => point4Check.GpsDateTime >= this.GPSTime);  //当前扫描时间小于控制点的扫描时间
             }
             if (startPoint != null && endPoint != null)
             {
@@ -329,9 +329,9 @@ namespace Talrodex.Core
                 var dur1 = this.GPSTime - startPoint.GpsDateTime; // 扫描时刻与控制点时刻的差值
                 var dur2 = endPoint.GpsDateTime - startPoint.GpsDateTime; // 控制点总的时间跨度
                 // 0 at the start point and 1 at the end point. If both points share the same time,
-                // this divides by zero and gives NaN, or infinity when dur1 is nonzero. Example: 2
-                // s into a 10 s span gives 0.2 of the residual change.
-                var interpolate = dur1.TotalSeconds / dur2.TotalSeconds;  // 插值系数 = 偏差/真值
+                // GPSTime is that time too and the factor is 0. Example: 2 s into a 10 s span
+                // gives 0.2 of the residual change.
+                var interpolate = dur2.Ticks == 0 ? 0 : dur1.TotalSeconds / dur2.TotalSeconds;  // 插值系数 = 偏差/真值
 
                 adjustN = offsetGPS.X + (deltaX * interpolate);
                 adjustE = offsetGPS.Y + (deltaY * interpolate);
@@ -416,24 +416,24 @@ namespace Talrodex.Core
         {
             // 生成初始点云数据
             byte[] buffer = new byte[4];
-            buffer[0] =0;   // 最高位
-            buffer[1] = 254;  //第二高位
-            buffer[2] = 254;
-            buffer[3] = 254;
+            buffer[0] = 254;   // 蓝
+            buffer[1] = 254;  // 绿
+            buffer[2] = 254;  // 红
+            buffer[3] = 255;  // 最高位，不透明
             // BitConverter is little-endian on these platforms, so buffer[0] is the lowest byte
-            // and buffer[3] the highest. The base value has R, G and B all set to 254.
+            // (blue) and buffer[3] the highest (alpha). The base value is opaque, with R, G and B
+            // all set to 254.
             var baseColor = BitConverter.ToInt32(buffer, 0);
-            // The loop indexes Coord2D and Intensity up to ScanPointNumber, so both must hold at
-            // least that many entries.
-            this.PseudoColor = Vector<double>.Build.Dense(this.ScanPointNumber, baseColor);
+            // One colour per scanned row, which may be fewer than the nominal ScanPointNumber.
+            this.PseudoColor = Vector<double>.Build.Dense(this.SrcScanPointNumber, baseColor);
 
-            for (int i = 0; i < this.ScanPointNumber; i++)
+            for (int i = 0; i < this.SrcScanPointNumber; i++)
             {
                 var point = new Point2D(Coord2D[i, 0], Coord2D[i, 1]);
-                // Grey level: the intensity byte is written into three of the four bytes.
+                // Grey level: the intensity byte is written into blue, green and red.
+                buffer[0] = Intensity[i];
                 buffer[1] = Intensity[i];
                 buffer[2] = Intensity[i];
-                buffer[3] = Intensity[i];
                 PseudoColor[i] = BitConverter.ToInt32(buffer, 0);
                 // Points more than 0.1 above the higher rail keep their grey value and are never
                 // marked as track.

@@ -151,6 +151,7 @@ namespace Talrodex.Core
         /// <summary>
         /// 病害的备注文本图标
         /// </summary>
+        [Newtonsoft.Json.JsonIgnore]
         public TextBlock Remark { get; set; }
 
         /// <summary>

@@ -169,8 +169,8 @@ namespace Talrodex.Core
                 if (ScanModeConvertToMileageOrder.ToMileageOrder(projectDirectory.ScanOrder) == MileageOrder.Desc)
                 {
                     // In descending chainage order, columns are counted from the other edge of the
-                    // image. Column 2300 becomes 5000 - 2300 = 2700.
-                    tagCol = previewImageWidth - tagCol;
+                    // image, as FromUniformColIndex does. Column 2300 becomes 5000 - 2300 - 1 = 2699.
+                    tagCol = previewImageWidth - tagCol - 1;
                 }
                 int tagFileIndex = uniformCol / previewImageWidth;
                 // Each new marker copies startTag and is placed i+1 rings after it in both ring
@@ -282,13 +282,14 @@ namespace Talrodex.Core
             Tag temp = obj;
             int uniformColStart, uniformColEnd;
             CalculateUniformColIndex(mileageOrder, obj, temp, out uniformColStart, out uniformColEnd, imageWidth);
-            return uniformColStart;
+            // The span's end is the column itself, which FromUniformColIndex maps back in both orders.
+            return uniformColEnd;
         }
 
         public static Tag FromUniformColIndex(MileageOrder mileageOrder, int uniformCol, int imageWidth = 5000)
         {
-            // This is the inverse split. Uniform 10299 gives file 2, column 299. In descending
-            // order the column becomes 5000 - 299 - 1 = 4700.
+            // This is the inverse split. Uniform 10300 gives file 2, column 300. In descending
+            // order uniform 14699 gives column 5000 - 4699 - 1 = 300.
             int fileIndex = Convert.ToInt32(Math.Floor(1.0 * uniformCol / imageWidth));
             int colIndex = Convert.ToInt32(Math.Round(1.0 * uniformCol % imageWidth));
             if (mileageOrder == MileageOrder.Desc)
@@ -547,14 +548,16 @@ namespace Talrodex.Core
                         {
                             break;
                         }
-                        // Clone is shallow, so obj shares the SegmentInfos array with nowTag. The
-                        // two writes below therefore also change nowTag's segment.
+                        // Clone is shallow, so obj gets its own copy of the segment before the two
+                        // writes below, and nowTag keeps its detected row.
                         var obj = nowTag.Clone();
+                        var segment = nowTag.SegmentInfos[0];
+                        obj.SegmentInfos = new Segment[] { new Segment { Name = segment.Name, StartAngle = segment.StartAngle, Angle = segment.Angle, WedgeAngle = segment.WedgeAngle } };
                         // Filled markers are saved as not valid, so mileage lookups that keep only
                         // valid tags ignore them.
                         obj.Valid = false;
                         obj.FileIndex = nowOffset / prevViewImageWidth;
-                        obj.ColIndex = mileageOrder == MileageOrder.Asc ? nowOffset % prevViewImageWidth : prevViewImageWidth - nowOffset % prevViewImageWidth;
+                        obj.ColIndex = mileageOrder == MileageOrder.Asc ? nowOffset % prevViewImageWidth : prevViewImageWidth - nowOffset % prevViewImageWidth - 1;
                         obj.SegmentInfos[0].Index = 1;
                         obj.SegmentInfos[0].RowIndex = obj.ScanPointNumber / 2;
                         tagListAi.Add(obj);
@@ -613,8 +616,8 @@ namespace Talrodex.Core
                 int nowFileIndex = nowCol / prevViewImageWidth;
                 // Column 0 of lineIndex is a uniform column and column 1 is the mileage. The
                 // uniform column is split back into file and column, mirrored for descending
-                // chainage.
-                int nowTagCol = scannerWorkStatus.MileageOrder == MileageOrder.Asc ? nowCol % prevViewImageWidth : prevViewImageWidth - (nowCol % prevViewImageWidth);
+                // chainage as FromUniformColIndex does.
+                int nowTagCol = scannerWorkStatus.MileageOrder == MileageOrder.Asc ? nowCol % prevViewImageWidth : prevViewImageWidth - (nowCol % prevViewImageWidth) - 1;
 
                 //构造新的tag
                 Tag obj = copyTag.Clone();
@@ -655,7 +658,9 @@ namespace Talrodex.Core
             //恢复原有的无效tag
             List<Tag> oldTags = tagList.Where(tag => !tag.Valid).OrderBy(tag => tag.Mileage).ToList();
             resultTagList.AddRange(oldTags);
-            SerializeToTagFile(projectDirectory, resultTagList, true, 5000);
+            // The new rings already carry their numbers and mileages, and the restored invalid
+            // tags keep theirs, so nothing is renumbered on saving.
+            SerializeToTagFile(projectDirectory, resultTagList, false, 5000);
         }
         /// <summary>
         /// 反序列化一组TagPoint成Tag序列
@@ -744,7 +749,8 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static Matrix<double> InterpolateLineIndex(List<Tag> tagList, ScannerWorkStatus scannerWorkStatus)
         {
-            if (tagList == null || tagList.Count < 2)
+            // Only valid tags are interpolated, so at least two of them are needed.
+            if (tagList == null || tagList.Count(tag => tag.Valid) < 2)
             {
                 YMessageBox.ShowWindow("自动分环插值处理时，至少需要起点和终点的标记号和里程信息！", true);
                 return null;
@@ -867,7 +873,7 @@ namespace Talrodex.Core
                 int fileIndex = nowCol / 5000;
                 // This is the same split as elsewhere: file = uniform / 5000, and the column is
                 // mirrored for descending chainage.
-                int col = mileageOrder == MileageOrder.Asc ? (nowCol % 5000) : (5000 - (nowCol % 5000));
+                int col = mileageOrder == MileageOrder.Asc ? (nowCol % 5000) : (5000 - (nowCol % 5000) - 1);
 
                 Tag tag = new Tag()
                 {

@@ -37,7 +37,7 @@ namespace Talrodex.Core.Tests
 
             var gaps = AutoDetectBolt.ExtractRingGapColIndex(project, 0, 0, 6, 0.2);
 
-            Assert.Equal(new[] { 299, 5699 }, gaps);
+            Assert.Equal(new[] { 300, 5700 }, gaps);
         }
     }
 }

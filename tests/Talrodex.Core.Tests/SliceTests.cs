@@ -38,15 +38,17 @@ namespace Talrodex.Core.Tests
         [Fact]
         public void ApplyPseduoColorMarksTheRailsBelowTheirHeight()
         {
-            var slice = SliceOf(300, (-0.72, 0.01), (0.72, 0), (0, 0.5), (0.7175, 0.2));
-            new byte[] { 10, 20, 30, 40 }.CopyTo(slice.Intensity, 0);
+            // Four scanned rows of a nominal 8534-point scan line.
+            var coords = Matrix<double>.Build.DenseOfRowArrays(new[] { -0.72, 0.01 }, new[] { 0.72, 0.0 }, new[] { 0, 0.5 }, new[] { 0.7175, 0.2 });
+            var slice = new Slice(0, 12.5, coords, new byte[] { 10, 20, 30, 40 }, 300, 8534);
 
             slice.ApplyPseduoColor(null, new Point2D(-0.7175, 0), new Point2D(0.7175, 0));
 
+            Assert.Equal(4, slice.PseudoColor.Count);
             Assert.Equal(System.Drawing.Color.Red.ToArgb(), slice.PseudoColor[0]);
             Assert.Equal(System.Drawing.Color.Green.ToArgb(), slice.PseudoColor[1]);
-            Assert.Equal(BitConverter.ToInt32(new byte[] { 0, 30, 30, 30 }, 0), slice.PseudoColor[2]);
-            Assert.Equal(BitConverter.ToInt32(new byte[] { 0, 40, 40, 40 }, 0), slice.PseudoColor[3]);
+            Assert.Equal(System.Drawing.Color.FromArgb(30, 30, 30).ToArgb(), slice.PseudoColor[2]);
+            Assert.Equal(System.Drawing.Color.FromArgb(40, 40, 40).ToArgb(), slice.PseudoColor[3]);
         }
 
         [Fact]

@@ -32,11 +32,11 @@ namespace Talrodex.Core.Tests
         [Fact]
         public void UniformColumnsSplitIntoFileAndColumnForBothOrders()
         {
-            Assert.Equal(10299, Tag.CalculateUniformColIndex(MileageOrder.Asc, 300, 2));
+            Assert.Equal(10300, Tag.CalculateUniformColIndex(MileageOrder.Asc, 300, 2));
             Assert.Equal(14699, Tag.CalculateUniformColIndex(MileageOrder.Desc, 300, 2));
-            var ascending = Tag.FromUniformColIndex(MileageOrder.Asc, 10299);
+            var ascending = Tag.FromUniformColIndex(MileageOrder.Asc, 10300);
             var descending = Tag.FromUniformColIndex(MileageOrder.Desc, 14699);
-            Assert.Equal((2, 299), (ascending.FileIndex, ascending.ColIndex));
+            Assert.Equal((2, 300), (ascending.FileIndex, ascending.ColIndex));
             Assert.Equal((2, 300), (descending.FileIndex, descending.ColIndex));
         }
 
@@ -59,12 +59,13 @@ namespace Talrodex.Core.Tests
             var status = new ScannerWorkStatus(Scanner.FARO, ScanMode.Site, ScanOrder.MileAscRingAsc, ScanObjectCode.Circle, 0, 3000, 300);
 
             var lines = Tag.InterpolateLineIndex(tags, status);
-            Assert.Equal(new[] { 999.0, 1499, 1999, 2499, 2999 }, lines.Column(0));
+            Assert.Equal(new[] { 1000.0, 1500, 2000, 2500, 3000 }, lines.Column(0));
             Assert.Equal(new[] { 1000, 1001.5, 1003, 1004.5, 1006 }, lines.Column(1));
             Assert.Null(Tag.InterpolateLineIndex(tags.Take(1).ToList(), status));
+            Assert.Null(Tag.InterpolateLineIndex(new List<Tag> { tags[0], At(0, 2000, 1003, 102, valid: false) }, status));
 
             var byMileage = Tag.InterpolateTagByMileage(tags, MileageOrder.Asc, 990, 1010, 2);
-            Assert.Equal(new[] { 999, 1665, 2332, 2999 }, byMileage.Select(t => t.ColIndex));
+            Assert.Equal(new[] { 1000, 1666, 2333, 3000 }, byMileage.Select(t => t.ColIndex));
             Assert.Equal(new[] { 0, 1, 2, 3 }, byMileage.Select(t => t.RingNumber));
             Assert.Equal(new[] { 1006.0, 1004, 1002, 1000 }, Tag.InterpolateTagByMileage(tags, MileageOrder.Desc, 990, 1010, 2).Select(t => t.Mileage));
             Assert.Null(Tag.InterpolateTagByMileage(new List<Tag>(), MileageOrder.Asc, 0, 1, 1));

@@ -70,7 +70,7 @@ namespace Talrodex.Core.Tests
             using var dir = new TempDirectory();
             var derived = new Pos(WriteTrk(dir, "four.trk", m => ""));
             var imported = new Pos(WriteTrk(dir, "seven.trk", m => " 45 1.5 0.3"));
-            var superelevated = new Pos(WriteTrk(dir, "five.trk", m => " 0.1"), importHeadAngle: false, importPitchAngle: false);
+            var superelevated = new Pos(WriteTrk(dir, "five.trk", m => " 0.1"));
 
             var ct = derived.InterpolateAtMileage(50.5);
             Assert.Equal(new[] { 3000, 550.5, 10.505 }, ct.Offset.Select(v => Math.Round(v, 6)));
@@ -166,6 +166,13 @@ namespace Talrodex.Core.Tests
             Assert.Equal(330, head, 6);
             Assert.Equal(new[] { 1.4, 1, 1 }, new[] { corrected.X - plain.X, corrected.Y - plain.Y, corrected.Z - plain.Z }.Select(v => Math.Round(v, 4)));
             Assert.Equal(plain, single);
+            // At a control point's own time its residual applies as it is; outside the points'
+            // span no correction is made.
+            controlPoints[0].GpsDateTime = Start.AddSeconds(100);
+            var atPoint = slice.ApplyTargetCoordTransform(identity, pos, new Point2D(0, 0), controlPoints, out _, out _, out _);
+            Assert.Equal(new[] { 1.0, 1, 1 }, new[] { atPoint.X - plain.X, atPoint.Y - plain.Y, atPoint.Z - plain.Z }.Select(v => Math.Round(v, 4)));
+            controlPoints[0].GpsDateTime = Start.AddSeconds(101);
+            Assert.Equal(plain, slice.ApplyTargetCoordTransform(identity, pos, new Point2D(0, 0), controlPoints, out _, out _, out _));
         }
 
         [Fact]
