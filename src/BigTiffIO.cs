@@ -54,6 +54,7 @@ namespace Talrodex.Core
         {
             // Any failure while opening, reading or writing is printed to the console and reported
             // as false rather than thrown.
+            Tiff[] subTif = new Tiff[originalImagePathList.Count];
             try
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
@@ -67,7 +68,6 @@ namespace Talrodex.Core
                     {
                         return false;
                     }
-                    Tiff[] subTif = new Tiff[originalImagePathList.Count];
                     for (int i = 0; i < originalImagePathList.Count; i++)
                     {
                         subTif[i] = Tiff.Open(originalImagePathList[i], "r");
@@ -124,6 +124,14 @@ namespace Talrodex.Core
                 Console.WriteLine(ex.ToString());
                 return false;
             }
+            finally
+            {
+                // The source handles are closed whether or not the mosaic was written.
+                foreach (Tiff tif in subTif)
+                {
+                    tif?.Close();
+                }
+            }
             return true;
         }
 
@@ -135,6 +143,7 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static bool BigTiffMosaicFor1Band16Bit(List<string> originalImagePathList, string bigTiffOutputPath)
         {
+            Tiff[] subTif = new Tiff[originalImagePathList.Count];
             try
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
@@ -167,7 +176,6 @@ namespace Talrodex.Core
                     bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     AddGeoTagInfoToTiff(bigTiff);
 
-                    Tiff[] subTif = new Tiff[originalImagePathList.Count];
                     for (int i = 0; i < originalImagePathList.Count; i++)
                     {
                         subTif[i] = Tiff.Open(originalImagePathList[i], "r");
@@ -197,6 +205,14 @@ namespace Talrodex.Core
             {
                 Console.WriteLine(ex.ToString());
                 return false;
+            }
+            finally
+            {
+                // The source handles are closed whether or not the mosaic was written.
+                foreach (Tiff tif in subTif)
+                {
+                    tif?.Close();
+                }
             }
             return true;
         }
@@ -228,12 +244,15 @@ namespace Talrodex.Core
                     using (Bitmap originBitmapImage = new Bitmap(imageFiles[i]))
                     {
                         // Same width and pixel format as the source, so only the height changes.
-                        using (Bitmap newImage = new Bitmap(originBitmapImage.Width, maxHeight, originBitmapImage.PixelFormat))
+                        // Graphics cannot draw on an indexed format, such as an 8-bit gray image, so
+                        // such an image is padded as 24-bit RGB.
+                        var pixelFormat = (originBitmapImage.PixelFormat & PixelFormat.Indexed) != 0 ? PixelFormat.Format24bppRgb : originBitmapImage.PixelFormat;
+                        using (Bitmap newImage = new Bitmap(originBitmapImage.Width, maxHeight, pixelFormat))
                         {
                             newImage.SetResolution(originBitmapImage.HorizontalResolution, originBitmapImage.VerticalResolution);
                             using (Graphics gr = Graphics.FromImage(newImage))
                             {
-                                SolidBrush brushWhite = new SolidBrush(Color.White);
+                                using SolidBrush brushWhite = new SolidBrush(Color.White);
                                 // Padding is split between top and bottom, with the extra row
                                 // going to the bottom. Max 1000 and height 995 give 2 rows on top
                                 // and 3 rows below.
@@ -289,7 +308,7 @@ namespace Talrodex.Core
                     // ChangeExtension with "tmp.tiff" turns a.png into a.tmp.tiff. These temporary
                     // files are deleted after the mosaic is written.
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
+                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
                     tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
                     flag = true;
@@ -300,108 +319,116 @@ namespace Talrodex.Core
                 }
             }
 
-            using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
+            Tiff[] subTif = new Tiff[originalImagePathList.Count];
+            try
             {
-                int met_height = 0;
-                using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    // The output height comes from the first image; the others must have at least
-                    // as many rows.
-                    met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                }
-
-                Tiff[] subTif = new Tiff[originalImagePathList.Count];
-                int[] widthList = new int[originalImagePathList.Count];
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
-                    widthList[i] = subTif[i].GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                }
-                // Each inner seam loses nullWidth pixels on both sides. Three 1000-wide images
-                // with nullWidth 100 give 3000 - 2*2*100 = 2600 pixels.
-                bigTiff.SetField(TiffTag.IMAGEWIDTH, widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2);
-                bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
-
-                bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
-                bigTiff.SetField(TiffTag.XRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.YRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);//4Band = 4
-                bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
-                bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
-                bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
-                AddGeoTagInfoToTiff(bigTiff);
-
-                byte[] oneRowByte = new byte[widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2];
-
-                for (int j = 0; j < met_height; j++)
-                {
-                    for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                    int met_height = 0;
+                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
-                        // Channel count and bit depth are checked per image, so 8-bit gray and
-                        // 32-bit four-channel inputs can be mixed.
-                        int nChanel = subTif[iImg].GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
-                        int BitsPerSamples = subTif[iImg].GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
-                        int bitsC = nChanel * BitsPerSamples;
-                        // If an image is neither 8 nor 32 bits per pixel, this zeroed buffer is
-                        // copied as is. Its columns come out black.
-                        byte[] oneScanline = new byte[widthList[iImg]];
-                        if (bitsC == 32)
-                        {
-                            byte[] oneScanline4 = new byte[widthList[iImg] * 4];
-                            subTif[iImg].ReadScanline(oneScanline4, j);
-                            // Four-channel pixels collapse to one gray byte through
-                            // Convert32BitScanlineTo8BitScanline.
-                            oneScanline = Convert32BitScanlineTo8BitScanline(oneScanline4);
-                        }
-                        if (bitsC == 8)
-                        {
-                            subTif[iImg].ReadScanline(oneScanline, j);
-                        }
-                        // The first image keeps its left edge and loses its right nullWidth
-                        // columns. Width 1000 keeps columns 0..899 at offset 0.
-                        if (iImg == 0)
-                        {
-                            oneScanline = oneScanline.Take(oneScanline.Length - nullWidth).ToArray();
-                            System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, 0, oneScanline.Length);
-                        }
-                        else if (iImg == originalImagePathList.Count - 1)
-                        {
-                            // The last image keeps its right edge and loses its left nullWidth
-                            // columns.
-                            oneScanline = oneScanline.Skip(nullWidth).ToArray();
-                            // The offset is the summed earlier widths minus the trimmed seams,
-                            // plus nullWidth for the left trim. With three 1000-wide images and
-                            // nullWidth 100, the last part (900 pixels) starts at 2000 - 400 + 100
-                            // = 1700 and ends at 2600.
-                            System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, widthList.Take(iImg).Sum() - iImg * nullWidth * 2 + nullWidth, oneScanline.Length);
-                        }
-                        else
-                        {
-                            // Middle images lose nullWidth on both sides. A 1000-wide middle image
-                            // keeps 800 pixels, placed at 1000 - 200 + 100 = 900.
-                            oneScanline = oneScanline.Take(oneScanline.Length - nullWidth).Skip(nullWidth).ToArray();
-                            System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, widthList.Take(iImg).Sum() - iImg * nullWidth * 2 + nullWidth, oneScanline.Length);
-                        }
+                        // The output height comes from the first image; the others must have at least
+                        // as many rows.
+                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
-                    bigTiff.WriteScanline(oneRowByte, j);
-                }
-                bigTiff.WriteDirectory();
-                bigTiff.Close();
-                // The source handles are closed only after the output directory is written.
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i].Close();
+
+                    int[] widthList = new int[originalImagePathList.Count];
+                    for (int i = 0; i < originalImagePathList.Count; i++)
+                    {
+                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                        widthList[i] = subTif[i].GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                    }
+                    // Each inner seam loses nullWidth pixels on both sides. Three 1000-wide images
+                    // with nullWidth 100 give 3000 - 2*2*100 = 2600 pixels.
+                    bigTiff.SetField(TiffTag.IMAGEWIDTH, widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+
+                    bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
+                    bigTiff.SetField(TiffTag.XRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.YRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                    bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);//4Band = 4
+                    bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
+                    bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
+                    bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+                    AddGeoTagInfoToTiff(bigTiff);
+
+                    byte[] oneRowByte = new byte[widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2];
+
+                    for (int j = 0; j < met_height; j++)
+                    {
+                        for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                        {
+                            // Channel count and bit depth are checked per image, so 8-bit gray and
+                            // 32-bit four-channel inputs can be mixed.
+                            int nChanel = subTif[iImg].GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
+                            int BitsPerSamples = subTif[iImg].GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                            int bitsC = nChanel * BitsPerSamples;
+                            // If an image is neither 8 nor 32 bits per pixel, this zeroed buffer is
+                            // copied as is. Its columns come out black.
+                            byte[] oneScanline = new byte[widthList[iImg]];
+                            if (bitsC == 32)
+                            {
+                                byte[] oneScanline4 = new byte[widthList[iImg] * 4];
+                                subTif[iImg].ReadScanline(oneScanline4, j);
+                                // Four-channel pixels collapse to one gray byte through
+                                // Convert32BitScanlineTo8BitScanline.
+                                oneScanline = Convert32BitScanlineTo8BitScanline(oneScanline4);
+                            }
+                            if (bitsC == 8)
+                            {
+                                subTif[iImg].ReadScanline(oneScanline, j);
+                            }
+                            // The first image keeps its left edge and loses its right nullWidth
+                            // columns, unless it is the only image. Width 1000 keeps columns 0..899 at
+                            // offset 0.
+                            if (iImg == 0)
+                            {
+                                oneScanline = oneScanline.Take(oneScanline.Length - (originalImagePathList.Count > 1 ? nullWidth : 0)).ToArray();
+                                System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, 0, oneScanline.Length);
+                            }
+                            else if (iImg == originalImagePathList.Count - 1)
+                            {
+                                // The last image keeps its right edge and loses its left nullWidth
+                                // columns.
+                                oneScanline = oneScanline.Skip(nullWidth).ToArray();
+                                // The offset is the summed earlier widths minus the trimmed seams,
+                                // plus nullWidth for the left trim. With three 1000-wide images and
+                                // nullWidth 100, the last part (900 pixels) starts at 2000 - 400 + 100
+                                // = 1700 and ends at 2600.
+                                System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, widthList.Take(iImg).Sum() - iImg * nullWidth * 2 + nullWidth, oneScanline.Length);
+                            }
+                            else
+                            {
+                                // Middle images lose nullWidth on both sides. A 1000-wide middle image
+                                // keeps 800 pixels, placed at 1000 - 200 + 100 = 900.
+                                oneScanline = oneScanline.Take(oneScanline.Length - nullWidth).Skip(nullWidth).ToArray();
+                                System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, widthList.Take(iImg).Sum() - iImg * nullWidth * 2 + nullWidth, oneScanline.Length);
+                            }
+                        }
+                        bigTiff.WriteScanline(oneRowByte, j);
+                    }
+                    bigTiff.WriteDirectory();
+                    bigTiff.Close();
                 }
             }
-            // Only converted temporary files are deleted. Paths that match the input are originals
-            // and stay.
-            if (flag)
+            finally
             {
-                for (int i = 0; i < CorrectPhotos.Length; i++)
+                // The source handles are closed, and then the temporary TIFFs removed, whether
+                // or not the mosaic was written.
+                for (int i = 0; i < originalImagePathList.Count; i++)
                 {
-                    if (CorrectPhotos[i] != originalImagePathList[i])
-                        File.Delete(CorrectPhotos[i]);
+                    subTif[i]?.Close();
+                }
+                // Only converted temporary files are deleted. Paths that match the input are
+                // originals and stay.
+                if (flag)
+                {
+                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    {
+                        if (CorrectPhotos[i] != originalImagePathList[i])
+                            File.Delete(CorrectPhotos[i]);
+                    }
                 }
             }
             return true;
@@ -427,7 +454,7 @@ namespace Talrodex.Core
                    System.IO.Path.GetExtension(originalImagePathList[i]) != ".tiff")
                 {
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
+                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
                     tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
                     flag = true;
@@ -438,67 +465,75 @@ namespace Talrodex.Core
                 }
             }
 
-            using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
+            Tiff[] subTif = new Tiff[originalImagePathList.Count];
+            try
             {
-                int met_height = 0;
-                int width = 0;
-                using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    // Width and height come from the first image. All images must share them,
-                    // because each takes a slot of exactly this width.
-                    width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                    met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                }
-                Tiff[] subTif = new Tiff[originalImagePathList.Count];
-
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
-                }
-                int widthAll = width * originalImagePathList.Count;
-                bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
-                bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
-
-                bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
-                bigTiff.SetField(TiffTag.XRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.YRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);//4Band = 4
-                bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
-                bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
-                bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
-                AddGeoTagInfoToTiff(bigTiff);
-                byte[] oneRowByte = new byte[widthAll];
-                for (int j = 0; j < met_height; j++)
-                {
-                    for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                    int met_height = 0;
+                    int width = 0;
+                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
-                        byte[] oneScanline = new byte[width];
-                        // Each input pixel is 3 bytes.
-                        byte[] oneScanline24 = new byte[width * 3];
-                        subTif[iImg].ReadScanline(oneScanline24, j);
-                        // Only the first sample of each pixel is kept as the gray value; the other
-                        // two are dropped.
-                        oneScanline = Convert24BitScanlineTo8BitScanline(oneScanline24);
-                        // Image iImg fills columns iImg*width up to (iImg+1)*width of the gray
-                        // row.
-                        System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, iImg * width, oneScanline.Length);
+                        // Width and height come from the first image. All images must share them,
+                        // because each takes a slot of exactly this width.
+                        width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
-                    bigTiff.WriteScanline(oneRowByte, j);
-                }
-                bigTiff.WriteDirectory();
-                bigTiff.Close();
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i].Close();
+
+                    for (int i = 0; i < originalImagePathList.Count; i++)
+                    {
+                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                    }
+                    int widthAll = width * originalImagePathList.Count;
+                    bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+
+                    bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
+                    bigTiff.SetField(TiffTag.XRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.YRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                    bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 1);//4Band = 4
+                    bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
+                    bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
+                    bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+                    AddGeoTagInfoToTiff(bigTiff);
+                    byte[] oneRowByte = new byte[widthAll];
+                    for (int j = 0; j < met_height; j++)
+                    {
+                        for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                        {
+                            byte[] oneScanline = new byte[width];
+                            // Each input pixel is 3 bytes.
+                            byte[] oneScanline24 = new byte[width * 3];
+                            subTif[iImg].ReadScanline(oneScanline24, j);
+                            // Only the first sample of each pixel is kept as the gray value; the other
+                            // two are dropped.
+                            oneScanline = Convert24BitScanlineTo8BitScanline(oneScanline24);
+                            // Image iImg fills columns iImg*width up to (iImg+1)*width of the gray
+                            // row.
+                            System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, iImg * width, oneScanline.Length);
+                        }
+                        bigTiff.WriteScanline(oneRowByte, j);
+                    }
+                    bigTiff.WriteDirectory();
+                    bigTiff.Close();
                 }
             }
-            if (flag)
+            finally
             {
-                for (int i = 0; i < CorrectPhotos.Length; i++)
+                // The source handles are closed, and then the temporary TIFFs removed, whether
+                // or not the mosaic was written.
+                for (int i = 0; i < originalImagePathList.Count; i++)
                 {
-                    if (CorrectPhotos[i] != originalImagePathList[i])
-                        File.Delete(CorrectPhotos[i]);
+                    subTif[i]?.Close();
+                }
+                if (flag)
+                {
+                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    {
+                        if (CorrectPhotos[i] != originalImagePathList[i])
+                            File.Delete(CorrectPhotos[i]);
+                    }
                 }
             }
             return true;
@@ -540,6 +575,10 @@ namespace Talrodex.Core
             // current input.
             if (File.Exists(outputFile))
             {
+                if (tempFile.EndsWith(".tmp"))
+                {
+                    File.Delete(tempFile);
+                }
                 return outputFile;
             }
             //write Tiff
@@ -609,7 +648,7 @@ namespace Talrodex.Core
                    System.IO.Path.GetExtension(originalImagePathList[i]) != ".tiff")
                 {
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
+                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
                     tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
                     flag = true;
@@ -620,66 +659,74 @@ namespace Talrodex.Core
                 }
             }
 
-            using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
+            Tiff[] subTif = new Tiff[originalImagePathList.Count];
+            try
             {
-                int met_height = 0;
-                int width = 0;
-                using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    // Width and height come from the first image. Every image must share them and
-                    // be 3-channel 8-bit contiguous, because rows are copied byte for byte.
-                    width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                    met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                }
-                Tiff[] subTif = new Tiff[originalImagePathList.Count];
-
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
-                }
-                int widthAll = width * originalImagePathList.Count;
-
-                bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
-                bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
-
-                // The samples are copied in the order they are read from the sources; no
-                // reordering is done.
-                bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);//4Band =5(OPENCV ARGB --> RGBA)
-                bigTiff.SetField(TiffTag.XRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.YRESOLUTION, 96);
-                bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
-                bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 3);//4Band = 4
-                bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
-                bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
-                bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
-                AddGeoTagInfoToTiff(bigTiff);
-                // Three bytes per pixel. Two 1000-wide images give a 6000-byte row.
-                byte[] oneRowByte = new byte[widthAll * 3];
-                for (int j = 0; j < met_height; j++)
-                {
-                    for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                    int met_height = 0;
+                    int width = 0;
+                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
-                        byte[] oneScanline = new byte[width * 3];
-                        subTif[iImg].ReadScanline(oneScanline, j);
-                        // Image iImg starts at byte iImg * width * 3.
-                        System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, iImg * width * 3, oneScanline.Length);
+                        // Width and height come from the first image. Every image must share them and
+                        // be 3-channel 8-bit contiguous, because rows are copied byte for byte.
+                        width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
-                    bigTiff.WriteScanline(oneRowByte, j);
-                }
-                bigTiff.WriteDirectory();
-                bigTiff.Close();
-                for (int i = 0; i < originalImagePathList.Count; i++)
-                {
-                    subTif[i].Close();
+
+                    for (int i = 0; i < originalImagePathList.Count; i++)
+                    {
+                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                    }
+                    int widthAll = width * originalImagePathList.Count;
+
+                    bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+
+                    // The samples are copied in the order they are read from the sources; no
+                    // reordering is done.
+                    bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);//4Band =5(OPENCV ARGB --> RGBA)
+                    bigTiff.SetField(TiffTag.XRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.YRESOLUTION, 96);
+                    bigTiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                    bigTiff.SetField(TiffTag.SAMPLESPERPIXEL, 3);//4Band = 4
+                    bigTiff.SetField(TiffTag.ROWSPERSTRIP, 1);
+                    bigTiff.SetField(TiffTag.COMPRESSION, Compression.NONE);
+                    bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+                    AddGeoTagInfoToTiff(bigTiff);
+                    // Three bytes per pixel. Two 1000-wide images give a 6000-byte row.
+                    byte[] oneRowByte = new byte[widthAll * 3];
+                    for (int j = 0; j < met_height; j++)
+                    {
+                        for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
+                        {
+                            byte[] oneScanline = new byte[width * 3];
+                            subTif[iImg].ReadScanline(oneScanline, j);
+                            // Image iImg starts at byte iImg * width * 3.
+                            System.Buffer.BlockCopy(oneScanline, 0, oneRowByte, iImg * width * 3, oneScanline.Length);
+                        }
+                        bigTiff.WriteScanline(oneRowByte, j);
+                    }
+                    bigTiff.WriteDirectory();
+                    bigTiff.Close();
                 }
             }
-            if (flag)
+            finally
             {
-                for (int i = 0; i < CorrectPhotos.Length; i++)
+                // The source handles are closed, and then the temporary TIFFs removed, whether
+                // or not the mosaic was written.
+                for (int i = 0; i < originalImagePathList.Count; i++)
                 {
-                    // Only temporary TIFFs made from non-TIFF inputs are removed.
-                    if (CorrectPhotos[i] != originalImagePathList[i])
-                        File.Delete(CorrectPhotos[i]);
+                    subTif[i]?.Close();
+                }
+                if (flag)
+                {
+                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    {
+                        // Only temporary TIFFs made from non-TIFF inputs are removed.
+                        if (CorrectPhotos[i] != originalImagePathList[i])
+                            File.Delete(CorrectPhotos[i]);
+                    }
                 }
             }
             return true;

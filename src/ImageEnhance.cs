@@ -110,7 +110,8 @@ namespace Talrodex.Core
                     handdrawLine[i, 1] = handdrawLine[i, 0] * (0.85);
                 }
                 for (int i = 14; i <= 28; i++) {
-                    handdrawLine[i, 1] = (handdrawLine[i, 0] - 40.0) * 1.15;
+                    // Continues from the knot at 104, so the curve keeps rising.
+                    handdrawLine[i, 1] = handdrawLine[13, 1] + (handdrawLine[i, 0] - handdrawLine[13, 0]) * 1.15;
                 }
                 for (int i = 29; i <= 31; i++) {
                     handdrawLine[i, 1] = handdrawLine[i, 0] * 0.98;
@@ -293,8 +294,9 @@ namespace Talrodex.Core
             double[] oriDisArrX = UniformInterpolateArray(start: 0.0, end: oriWidth, interval: 1);//原始数据像素的间距数组，厘米为米；5像素为5厘米
             double[] disArrY = UniformInterpolateArray(start: 0.0, end: length, interval: resolution);
             // Each matrix row must match one key, so the row count has to equal trackEndIndex −
-            // trackBaltCenterIndex + 1.
-            if ((keys == null) || (srcIntensity.RowCount != keys.Length)) {
+            // trackBaltCenterIndex + 1. A sample grid that cannot be built (over 100000 samples or a
+            // resolution near zero) also gives null.
+            if ((keys == null) || disArrX == null || oriDisArrX == null || disArrY == null || (srcIntensity.RowCount != keys.Length)) {
                 return null;
             }
 

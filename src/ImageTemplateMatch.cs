@@ -24,22 +24,20 @@ namespace Talrodex.Core
         TemplateMatchModes mode = TemplateMatchModes.CCoeffNormed, string previewImage = "") {
             using var resourcesTracker = new ResourcesTracker();
             if (imageTemplate.Type() != MatType.CV_8UC1) {
-                // Converts the caller's Mat in place, so the caller's template is changed after
-                // the call.
-                Cv2.CvtColor(imageTemplate, imageTemplate, ColorConversionCodes.BGR2GRAY);//转灰度
+                // Converts into a new Mat, so the caller's template is left as it was.
+                imageTemplate = resourcesTracker.T(imageTemplate.CvtColor(ColorConversionCodes.BGR2GRAY));//转灰度
             }
             // The preview copy is cloned before the grey conversion, so drawing happens on the
             // original colors.
             var image = resourcesTracker.T(imageSource.Clone());
             if (imageSource.Type() != MatType.CV_8UC1) {
-                Cv2.CvtColor(imageSource, imageSource, ColorConversionCodes.BGR2GRAY);//转灰度
+                imageSource = resourcesTracker.T(imageSource.CvtColor(ColorConversionCodes.BGR2GRAY));//转灰度
             }
             var imageTemplateWidth = imageTemplate.Width;
             var imageTemplateHeight = imageTemplate.Height;
 
             var result = resourcesTracker.NewMat();
-            // CCoeffNormed is always used; the mode argument has no effect on the result.
-            Cv2.MatchTemplate(imageSource, imageTemplate, result, TemplateMatchModes.CCoeffNormed);
+            Cv2.MatchTemplate(imageSource, imageTemplate, result, mode);
             var res = new List<double[]>();
             for (int y = 0; y < result.Height; y++) {
                 for (int x = 0; x < result.Width; x++) {

@@ -93,9 +93,9 @@ namespace Talrodex.Core
             VectorX = MathNet.Numerics.LinearAlgebra.Vector<double>.Build.Dense(ValidScanPointNumber);
             VectorY = MathNet.Numerics.LinearAlgebra.Vector<double>.Build.Dense(ValidScanPointNumber);
             double step = ValidScanAng / 180 * Math.PI / ValidScanPointNumber;
-            // The arc is symmetric about the vertical. For example, 270 degrees starts at -45
-            // degrees.
-            double minAng = -0.5 * (360 - ValidScanAng) / 180 * Math.PI;
+            // Angles are taken from the vertical, and the arc is symmetric about it. For example,
+            // 270 degrees starts at -135 degrees.
+            double minAng = -0.5 * ValidScanAng / 180 * Math.PI;
             for (int i = 0; i < ValidScanPointNumber; i++)
             {
                 double angl = minAng + i * step;

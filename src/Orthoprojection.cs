@@ -203,7 +203,7 @@ namespace Talrodex.Core
                 }
             }
 
-            var orthoImage = ImageEnhance.CreateImageFromMatrix(orthoCol, PixelFormat.Format8bppIndexed);
+            using var orthoImage = ImageEnhance.CreateImageFromMatrix(orthoCol, PixelFormat.Format8bppIndexed);
             //--------------------保存图片--------------------------------
             orthoImage.Save(imageFilePathName, ImageFormat.Png);
         }

@@ -19,11 +19,10 @@ namespace Talrodex.Core
         public int InterpolatePointCount { get; private set; }
         public double Resolution { get; private set; }
         /// <summary>
-        /// Static, so every new instance overwrites the tables used by all instances, including
-        /// earlier ones.
+        /// Each instance keeps its own tables, built for its own profile and resolution.
         /// </summary>
-        public static double[] UniformProjectionAngle { get; private set; }
-        public static double[] UniformScanAngle { get; private set; }
+        public double[] UniformProjectionAngle { get; private set; }
+        public double[] UniformScanAngle { get; private set; }
         public UniversalProjection(MathNet.Spatial.Euclidean.PolyLine2D profileLine, int scanPointCount, double scanRadInterval, MathNet.Spatial.Euclidean.Point2D scannerCenterPoint2D, double resolution)
         {
             ProfileLine = profileLine;
@@ -58,8 +57,8 @@ namespace Talrodex.Core
                 var AOLength = scannerCenterPoint2D.DistanceTo(t_PointA);
                 var BOLength = scannerCenterPoint2D.DistanceTo(t_PointB);
                 // Law of cosines for the angle at the scanner between points A and B. Rounding can
-                // push the ratio just past 1, and Acos then returns NaN.
-                var rad = Math.Acos((AOLength * AOLength + BOLength * BOLength - lineLength * lineLength) / (2 * AOLength * BOLength));
+                // push the ratio just past 1, so it is capped at 1, where Acos gives 0, not NaN.
+                var rad = Math.Acos(Math.Min(1, (AOLength * AOLength + BOLength * BOLength - lineLength * lineLength) / (2 * AOLength * BOLength)));
 
                 t_IntegralAngle[i] = t_IntegralAngle[i - 1] + rad;
             }
@@ -86,13 +85,12 @@ namespace Talrodex.Core
                     var angle2 = t_UniformIntegralAngle[j + 1];
 
                     // Finds the profile segment whose cumulative-angle range holds this scan
-                    // fraction. The result is rounded down to the segment start, not interpolated
-                    // within it.
+                    // fraction, and interpolates linearly within it, so scan points sharing a
+                    // segment get distinct, rising positions.
                     if (radRange >= angle1 && radRange < angle2)
                     {
-                        var ang = j * 1.0 / (t_InterpolatePointCount - 1);
-                        // If no segment matches, the entry stays 0. Repeated values here end up as
-                        // duplicate x values passed to the spline.
+                        var ang = (j + (radRange - angle1) / (angle2 - angle1)) / (t_InterpolatePointCount - 1);
+                        // If no segment matches, the entry stays 0.
                         t_ScanAngle[i] = ang;
                         break;
                     }

@@ -184,6 +184,7 @@ namespace Talrodex.Core.Tests
             Assert.Equal((10, 20), (image.RowCount, image.ColumnCount));
             Assert.All(image.Enumerate(), v => Assert.Equal(7, v, 9));
             Assert.Null(ImageEnhance.InterpolateMobile2DImage(intensity.SubMatrix(0, 9, 0, 20), 2, 0, 5, 9, 0.1, 300, 3000, 1.2, 1.435));
+            Assert.Null(ImageEnhance.InterpolateMobile2DImage(intensity, 2, 0, 5, 9, 1e-6, 300, 3000, 1.2, 1.435));
         }
 
         [Fact]
@@ -191,6 +192,10 @@ namespace Talrodex.Core.Tests
         {
             var tag = new Tag { DefDiameter = 5.4, DefWidth = 1.5, ScanAngle = 300, ScanPointNumber = 3000 };
             var status = new ScannerWorkStatus(Scanner.FARO, ScanMode.Site, ScanOrder.MileAscRingAsc, ScanObjectCode.Circle, 0, 3000, 300) { RightTrackBaltIndex = 300, LeftTrackBaltIndex = 2699 };
+
+            // The 240 degree valid arc is centred on the crown.
+            var parameter = new OrthoProjectionParameter(tag, status, 0.005);
+            Assert.Equal((0, 2.7), (Math.Round(parameter.VectorX[1200], 3), Math.Round(parameter.VectorY[1200], 3)));
 
             var blank = Orthoprojection.MetroCircleQuickOrthoProjection(null, tag, status, 0.005);
             Assert.Equal((2261, 300), (blank.RowCount, blank.ColumnCount));
@@ -218,6 +223,18 @@ namespace Talrodex.Core.Tests
             using var image = new Bitmap(file);
             Assert.Equal((20, 200), (image.Width, image.Height));
             Assert.Equal(100, image.GetPixel(10, 100).R);
+
+            // Each projection keeps its own tables. With more scan points than profile samples, or
+            // with a wall in line with the scanner, a ramp comes out as a finite rising ramp.
+            double[] ramp = Enumerable.Range(0, 100).Select(i => (double)i).ToArray();
+            var alongWall = new UniversalProjection(profile, 100, 0.03, new Point2D(-2, -1), 0.05);
+            var coarse = new UniversalProjection(profile, 100, 0.03, new Point2D(0, 1), 0.5);
+            Assert.Equal(200, projection.Apply(ramp).Length);
+            Assert.All(new[] { coarse.Apply(ramp), alongWall.Apply(ramp) }, values =>
+            {
+                Assert.Equal((0, 100), (Math.Round(values[0]), Math.Round(values.Last())));
+                Assert.All(values.Zip(values.Skip(1), (a, b) => b - a), step => Assert.True(step > 0));
+            });
         }
 
         [Fact]
