@@ -59,7 +59,7 @@ namespace Talrodex.Core
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    int met_height = 0;
+                    int imageHeight = 0;
                     int[] widthList = new int[originalImagePathList.Count];
 
                     // With an empty list nothing is written, but the output file has already been
@@ -79,12 +79,12 @@ namespace Talrodex.Core
                             // The output height comes from the first image only. Every image must
                             // have at least this many rows; CheckImageHeightIsSame can pad them
                             // beforehand.
-                            met_height = subTif[i].GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                            imageHeight = subTif[i].GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                         }
                     }
 
                     bigTiff.SetField(TiffTag.IMAGEWIDTH, widthList.Sum());
-                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, imageHeight);
 
                     bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//BlackIsZero =1   
                     bigTiff.SetField(TiffTag.XRESOLUTION, 96);
@@ -101,7 +101,7 @@ namespace Talrodex.Core
                     // One output row holds 8-bit pixels of all images and is reused for every row.
                     // Each image overwrites only its own column range.
                     byte[] bigTiffByte = new byte[widthList.Sum()];
-                    for (int j = 0; j < met_height; j++)
+                    for (int j = 0; j < imageHeight; j++)
                     {
                         for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
                         {
@@ -229,9 +229,9 @@ namespace Talrodex.Core
             int[] heights = new int[imageFiles.Count];
             for (int i = 0; i < imageFiles.Count; i++)
             {
-                using (Bitmap tmpMat = new Bitmap(imageFiles[i]))
+                using (Bitmap bitmap = new Bitmap(imageFiles[i]))
                 {
-                    heights[i] = tmpMat.Height;
+                    heights[i] = bitmap.Height;
                 }
             }
             // An empty list makes Max throw InvalidOperationException, because there is no height
@@ -296,7 +296,7 @@ namespace Talrodex.Core
             {
                 return false;
             }
-            bool flag = false;
+            bool hasTemporaryFiles = false;
             string[] CorrectPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
@@ -308,10 +308,10 @@ namespace Talrodex.Core
                     // ChangeExtension with "tmp.tiff" turns a.png into a.tmp.tiff. These temporary
                     // files are deleted after the mosaic is written.
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
-                    tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
+                    using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
+                    bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
-                    flag = true;
+                    hasTemporaryFiles = true;
                 }
                 else
                 {
@@ -324,12 +324,12 @@ namespace Talrodex.Core
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    int met_height = 0;
+                    int imageHeight = 0;
                     using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
                         // The output height comes from the first image; the others must have at least
                         // as many rows.
-                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                        imageHeight = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
 
                     int[] widthList = new int[originalImagePathList.Count];
@@ -341,7 +341,7 @@ namespace Talrodex.Core
                     // Each inner seam loses nullWidth pixels on both sides. Three 1000-wide images
                     // with nullWidth 100 give 3000 - 2*2*100 = 2600 pixels.
                     bigTiff.SetField(TiffTag.IMAGEWIDTH, widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2);
-                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, imageHeight);
 
                     bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
                     bigTiff.SetField(TiffTag.XRESOLUTION, 96);
@@ -355,19 +355,19 @@ namespace Talrodex.Core
 
                     byte[] oneRowByte = new byte[widthList.Sum() - (originalImagePathList.Count - 1) * nullWidth * 2];
 
-                    for (int j = 0; j < met_height; j++)
+                    for (int j = 0; j < imageHeight; j++)
                     {
                         for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
                         {
                             // Channel count and bit depth are checked per image, so 8-bit gray and
                             // 32-bit four-channel inputs can be mixed.
-                            int nChanel = subTif[iImg].GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
-                            int BitsPerSamples = subTif[iImg].GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
-                            int bitsC = nChanel * BitsPerSamples;
+                            int channelCount = subTif[iImg].GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
+                            int bitsPerSample = subTif[iImg].GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                            int bitsPerPixel = channelCount * bitsPerSample;
                             // If an image is neither 8 nor 32 bits per pixel, this zeroed buffer is
                             // copied as is. Its columns come out black.
                             byte[] oneScanline = new byte[widthList[iImg]];
-                            if (bitsC == 32)
+                            if (bitsPerPixel == 32)
                             {
                                 byte[] oneScanline4 = new byte[widthList[iImg] * 4];
                                 subTif[iImg].ReadScanline(oneScanline4, j);
@@ -375,7 +375,7 @@ namespace Talrodex.Core
                                 // Convert32BitScanlineTo8BitScanline.
                                 oneScanline = Convert32BitScanlineTo8BitScanline(oneScanline4);
                             }
-                            if (bitsC == 8)
+                            if (bitsPerPixel == 8)
                             {
                                 subTif[iImg].ReadScanline(oneScanline, j);
                             }
@@ -422,7 +422,7 @@ namespace Talrodex.Core
                 }
                 // Only converted temporary files are deleted. Paths that match the input are
                 // originals and stay.
-                if (flag)
+                if (hasTemporaryFiles)
                 {
                     for (int i = 0; i < CorrectPhotos.Length; i++)
                     {
@@ -446,7 +446,7 @@ namespace Talrodex.Core
             {
                 return false;
             }
-            bool flag = false;
+            bool hasTemporaryFiles = false;
             string[] CorrectPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
@@ -454,10 +454,10 @@ namespace Talrodex.Core
                    System.IO.Path.GetExtension(originalImagePathList[i]) != ".tiff")
                 {
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
-                    tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
+                    using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
+                    bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
-                    flag = true;
+                    hasTemporaryFiles = true;
                 }
                 else
                 {
@@ -470,14 +470,14 @@ namespace Talrodex.Core
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    int met_height = 0;
+                    int imageHeight = 0;
                     int width = 0;
                     using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
                         // Width and height come from the first image. All images must share them,
                         // because each takes a slot of exactly this width.
                         width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                        imageHeight = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
 
                     for (int i = 0; i < originalImagePathList.Count; i++)
@@ -486,7 +486,7 @@ namespace Talrodex.Core
                     }
                     int widthAll = width * originalImagePathList.Count;
                     bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
-                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, imageHeight);
 
                     bigTiff.SetField(TiffTag.PHOTOMETRIC, Photometric.MINISBLACK);//4Band =5(OPENCV ARGB --> RGBA)
                     bigTiff.SetField(TiffTag.XRESOLUTION, 96);
@@ -498,7 +498,7 @@ namespace Talrodex.Core
                     bigTiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     AddGeoTagInfoToTiff(bigTiff);
                     byte[] oneRowByte = new byte[widthAll];
-                    for (int j = 0; j < met_height; j++)
+                    for (int j = 0; j < imageHeight; j++)
                     {
                         for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
                         {
@@ -527,7 +527,7 @@ namespace Talrodex.Core
                 {
                     subTif[i]?.Close();
                 }
-                if (flag)
+                if (hasTemporaryFiles)
                 {
                     for (int i = 0; i < CorrectPhotos.Length; i++)
                     {
@@ -563,9 +563,9 @@ namespace Talrodex.Core
             else
             {
                 tempFile = inputFile + ".tmp";
-                using (Bitmap tempMat = new Bitmap(inputFile))
+                using (Bitmap bitmap = new Bitmap(inputFile))
                 {
-                    tempMat.Save(tempFile, System.Drawing.Imaging.ImageFormat.Tiff);
+                    bitmap.Save(tempFile, System.Drawing.Imaging.ImageFormat.Tiff);
                 }
             }
 
@@ -586,32 +586,32 @@ namespace Talrodex.Core
             {
                 using (Tiff inputTif = Tiff.Open(tempFile, "r"))
                 {
-                    int met_width = inputTif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                    int met_height = inputTif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
-                    int bitspersample = inputTif.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                    int imageWidth = inputTif.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                    int imageHeight = inputTif.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                    int bitsPerSample = inputTif.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
                     int samplesPerPixel = inputTif.GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
                     int photometric = inputTif.GetField(TiffTag.PHOTOMETRIC)[0].ToInt();
-                    outputTif.SetField(TiffTag.IMAGEWIDTH, met_width);
-                    outputTif.SetField(TiffTag.IMAGELENGTH, met_height);
+                    outputTif.SetField(TiffTag.IMAGEWIDTH, imageWidth);
+                    outputTif.SetField(TiffTag.IMAGELENGTH, imageHeight);
                     outputTif.SetField(TiffTag.PHOTOMETRIC, photometric);
                     outputTif.SetField(TiffTag.XRESOLUTION, 96);
                     outputTif.SetField(TiffTag.YRESOLUTION, 96);
-                    outputTif.SetField(TiffTag.BITSPERSAMPLE, bitspersample);
+                    outputTif.SetField(TiffTag.BITSPERSAMPLE, bitsPerSample);
                     outputTif.SetField(TiffTag.SAMPLESPERPIXEL, samplesPerPixel);
                     outputTif.SetField(TiffTag.ROWSPERSTRIP, 1);
                     outputTif.SetField(TiffTag.COMPRESSION, Compression.NONE);
                     outputTif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
                     AddGeoTagInfoToTiff(outputTif);
-                    // Photometric 3 is palette color. The colour map must be copied, or the
-                    // indexed samples lose their meaning.
-                    if (photometric == 3)
+                    // A palette image's colour map must be copied, or the indexed samples lose
+                    // their meaning.
+                    if (photometric == (int)Photometric.PALETTE)
                     {
                         FieldValue[] raster = inputTif.GetField(TiffTag.COLORMAP);
                         outputTif.SetField(TiffTag.COLORMAP, new object[] { raster[0].ToUShortArray(),raster[1].ToUShortArray(),raster[2].ToUShortArray() });
                     }
-                    for (int j = 0; j < met_height; j++)
+                    for (int j = 0; j < imageHeight; j++)
                     {
-                        byte[] image8Byte = new byte[met_width * bitspersample];
+                        byte[] image8Byte = new byte[imageWidth * bitsPerSample];
                         inputTif.ReadScanline(image8Byte, j);
                         outputTif.WriteScanline(image8Byte, j);
                     }
@@ -640,7 +640,7 @@ namespace Talrodex.Core
             {
                 return false;
             }
-            bool flag = false;
+            bool hasTemporaryFiles = false;
             string[] CorrectPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
@@ -648,10 +648,10 @@ namespace Talrodex.Core
                    System.IO.Path.GetExtension(originalImagePathList[i]) != ".tiff")
                 {
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
-                    using Bitmap tmpMat = new Bitmap(originalImagePathList[i]);
-                    tmpMat.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
+                    using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
+                    bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
                     CorrectPhotos[i] = outputPath;
-                    flag = true;
+                    hasTemporaryFiles = true;
                 }
                 else
                 {
@@ -664,14 +664,14 @@ namespace Talrodex.Core
             {
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
-                    int met_height = 0;
+                    int imageHeight = 0;
                     int width = 0;
                     using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
                     {
                         // Width and height come from the first image. Every image must share them and
                         // be 3-channel 8-bit contiguous, because rows are copied byte for byte.
                         width = oneTiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
-                        met_height = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
+                        imageHeight = oneTiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt();
                     }
 
                     for (int i = 0; i < originalImagePathList.Count; i++)
@@ -681,7 +681,7 @@ namespace Talrodex.Core
                     int widthAll = width * originalImagePathList.Count;
 
                     bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
-                    bigTiff.SetField(TiffTag.IMAGELENGTH, met_height);
+                    bigTiff.SetField(TiffTag.IMAGELENGTH, imageHeight);
 
                     // The samples are copied in the order they are read from the sources; no
                     // reordering is done.
@@ -696,7 +696,7 @@ namespace Talrodex.Core
                     AddGeoTagInfoToTiff(bigTiff);
                     // Three bytes per pixel. Two 1000-wide images give a 6000-byte row.
                     byte[] oneRowByte = new byte[widthAll * 3];
-                    for (int j = 0; j < met_height; j++)
+                    for (int j = 0; j < imageHeight; j++)
                     {
                         for (int iImg = 0; iImg < originalImagePathList.Count; iImg++)
                         {
@@ -719,7 +719,7 @@ namespace Talrodex.Core
                 {
                     subTif[i]?.Close();
                 }
-                if (flag)
+                if (hasTemporaryFiles)
                 {
                     for (int i = 0; i < CorrectPhotos.Length; i++)
                     {
@@ -791,22 +791,22 @@ namespace Talrodex.Core
             //光追数据为：CompressionScheme=Uncompressed / Deflate / PackBits;SampleFormat=UnsignedInteger / SignedInteger / IEEE floating point;SampleMinimumValue=0;SampleMaximumValue=0xFF;SampleSignificantBits=8;SamplesPerPixel=1
             using (Tiff img = Tiff.Open(bigTiffPath, "r"))
             {
-                int met_width = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                int imageWidth = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
                 bool isCompression = false; //判断是否压缩
-                int bitspersample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                int bitsPerSample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
                 int samplesPerPixel = img.GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
-                BitMiracle.LibTiff.Classic.Compression Compression = (BitMiracle.LibTiff.Classic.Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
-                // Only LZW and 32773 (PackBits) count as compressed. Any other compression value
-                // passes this check.
-                if (Compression == Compression.LZW || (int)Compression == 32773) { isCompression = true; } //LZW或PackBits压缩      
-                if (samplesPerPixel == 1 && bitspersample == 8 && !isCompression)
+                Compression compression = (Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
+                // Only LZW and PackBits count as compressed. Any other compression value passes
+                // this check.
+                if (compression == Compression.LZW || compression == Compression.PACKBITS) { isCompression = true; } //LZW或PackBits压缩      
+                if (samplesPerPixel == 1 && bitsPerSample == 8 && !isCompression)
                 {
                     int width = x1 - x0;
                     int height = y1 - y0;
                     byte[,] byteArray = new byte[height, width];
                     // Each row is read whole, because scanline access cannot start mid-row. Only
                     // columns x0..x1-1 are kept.
-                    byte[] OneScanline = new byte[met_width];
+                    byte[] OneScanline = new byte[imageWidth];
                     for (int j = y0; j < y1; j++)
                     {
                         img.ReadScanline(OneScanline, j);
@@ -831,15 +831,15 @@ namespace Talrodex.Core
             //光追数据为：CompressionScheme=Uncompressed / Deflate / PackBits;SampleFormat=UnsignedInteger / SignedInteger / IEEE floating point;SampleMinimumValue=0;SampleMaximumValue=0xFF;SampleSignificantBits=8;SamplesPerPixel=1
             using (Tiff img = Tiff.Open(bigTiffPath, "r"))
             {
-                int met_width = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                int imageWidth = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
                 bool isCompression = false; //判断是否压缩
-                int bitspersample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                int bitsPerSample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
                 int samplesPerPixel = img.GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
-                BitMiracle.LibTiff.Classic.Compression Compression = (BitMiracle.LibTiff.Classic.Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
-                if (Compression == Compression.LZW || (int)Compression == 32773) { isCompression = true; } //LZW或PackBits压缩      
-                if (samplesPerPixel == 1 && bitspersample == 8 && !isCompression)
+                Compression compression = (Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
+                if (compression == Compression.LZW || compression == Compression.PACKBITS) { isCompression = true; } //LZW或PackBits压缩      
+                if (samplesPerPixel == 1 && bitsPerSample == 8 && !isCompression)
                 {
-                    byte[] OneScanline = new byte[met_width];
+                    byte[] OneScanline = new byte[imageWidth];
                     img.ReadScanline(OneScanline, y);
                     return OneScanline[x];
                 }
@@ -872,20 +872,20 @@ namespace Talrodex.Core
             //光追数据为：CompressionScheme=Uncompressed / Deflate / PackBits;SampleFormat=UnsignedInteger / SignedInteger / IEEE floating point;SampleMinimumValue=0;SampleMaximumValue=0xFF;SampleSignificantBits=8;SamplesPerPixel=1
             using (Tiff img = Tiff.Open(bigTiffPath, "r"))
             {
-                int met_width = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
+                int imageWidth = img.GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
                 bool isCompression = false; //判断是否压缩
-                int bitspersample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
+                int bitsPerSample = img.GetField(TiffTag.BITSPERSAMPLE)[0].ToInt();
                 int samplesPerPixel = img.GetField(TiffTag.SAMPLESPERPIXEL)[0].ToInt();
-                BitMiracle.LibTiff.Classic.Compression Compression = (BitMiracle.LibTiff.Classic.Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
-                if (Compression == Compression.LZW || (int)Compression == 32773) { isCompression = true; } //LZW或PackBits压缩      
-                if (samplesPerPixel == 3 && bitspersample == 8 && !isCompression)
+                Compression compression = (Compression)img.GetField(TiffTag.COMPRESSION)[0].ToInt();
+                if (compression == Compression.LZW || compression == Compression.PACKBITS) { isCompression = true; } //LZW或PackBits压缩      
+                if (samplesPerPixel == 3 && bitsPerSample == 8 && !isCompression)
                 {
                     int width = x1 - x0;
                     int height = y1 - y0;
                     byte[,] ByteArrayB = new byte[height, width];
                     byte[,] ByteArrayG = new byte[height, width];
                     byte[,] ByteArrayR = new byte[height, width];
-                    byte[] OneScanline = new byte[met_width * 3];
+                    byte[] OneScanline = new byte[imageWidth * 3];
                     for (int j = y0; j < y1; j++)
                     {
                         img.ReadScanline(OneScanline, j);
