@@ -115,11 +115,11 @@ namespace Talrodex.Core
                     z[p] = 1 - Math.Pow((cx - xArray[p]) / a, 2) - Math.Pow((cy - yArray[p]) / b, 2);
                 }
                 var Jt = J.TransposeThisAndMultiply(weightMatrix * J);
-                var zz2 = J.TransposeThisAndMultiply(weightMatrix * z);
+                var Jtz = J.TransposeThisAndMultiply(weightMatrix * z);
                 // J^T W J is symmetric, so Cholesky is used to solve the normal equations; it
                 // throws if the weighted system is not positive definite, for example when too few
                 // points keep a nonzero weight.
-                var delta = Jt.Cholesky().Solve(zz2);
+                var delta = Jt.Cholesky().Solve(Jtz);
                 defVector += delta;
                 var vv1 = 0.0;
                 var vv2 = 0.0;
@@ -173,7 +173,7 @@ namespace Talrodex.Core
                 return retChordArray;
             var circleX = circle[0];
             var circleY = circle[1];
-            var Radius = circle[2];
+            var diameter = circle[2];
             var minLength = double.MaxValue;
             var maxLength = double.MinValue;
             List<Point2D> pointList = new List<Point2D>();
@@ -191,8 +191,8 @@ namespace Talrodex.Core
             for (int i = -90; i < 270; i += 1)
             {
                 double radian = (double)i / 180 * Math.PI;
-                Point2D definePointA = new Point2D(circleX + Radius * 0.5 * Math.Cos(radian), circleY + Radius * 0.5 * Math.Sin(radian));
-                Point2D definePointB = new Point2D(circleX + Radius * 0.5 * Math.Cos(radian + Math.PI), circleY + Radius * 0.5 * Math.Sin(radian + Math.PI));
+                Point2D definePointA = new Point2D(circleX + diameter * 0.5 * Math.Cos(radian), circleY + diameter * 0.5 * Math.Sin(radian));
+                Point2D definePointB = new Point2D(circleX + diameter * 0.5 * Math.Cos(radian + Math.PI), circleY + diameter * 0.5 * Math.Sin(radian + Math.PI));
                 try
                 {
                     // Among the points within 0.1 of a probe, the one farthest from the centre is
@@ -378,12 +378,12 @@ namespace Talrodex.Core
             // Column 2 of xyp is overwritten with the final weights. Callers read this column
             // later as the per-point "power".
             xyp.SetColumn(2, weightMatrix.Diagonal());
-            var fittingRadiusOut = para[2] * 2;
-            var fittingRadius = circle[2];
+            var fittedDiameter = para[2] * 2;
+            var expectedDiameter = circle[2];
             // The fit is accepted only if the fitted diameter is within 25% of circle[2]. With
             // 5.5, that means 4.125 to 6.875; otherwise null is returned, while xyp still holds
             // the samples and their weights.
-            if (Math.Abs(fittingRadiusOut - fittingRadius) <= fittingRadius * 0.25)
+            if (Math.Abs(fittedDiameter - expectedDiameter) <= expectedDiameter * 0.25)
             {
                 retVector = MathNet.Numerics.LinearAlgebra.Vector<double>.Build.Dense(5, 0);
                 retVector[0] = para[0];
@@ -486,7 +486,7 @@ namespace Talrodex.Core
         /// 计算错边
         /// </summary>
         /// <param name="xyp"></param>
-        /// <param name="cirlce"></param>
+        /// <param name="fitCircle"></param>
         /// <param name="angle"></param>
         /// <param name="pointNumber"></param>
         /// <param name="acceptPower"></param>
@@ -532,9 +532,9 @@ namespace Talrodex.Core
             if (indexValue == -1)
                 return dislocation;
             Line2D centerLine = new Line2D(centerPoint, surfacePoint);
-            var modelTemp = centerPoint.DistanceTo(surfacePoint);
+            var surfaceDistance = centerPoint.DistanceTo(surfacePoint);
             // A surface point well inside the fitted radius (below 90%) is treated as unusable.
-            if (modelTemp <= fittingRadius * 0.9)
+            if (surfaceDistance <= fittingRadius * 0.9)
                 return dislocation;
 
             // Rows at equal index distances on both sides of the surface point are compared, which
@@ -602,10 +602,10 @@ namespace Talrodex.Core
         public static double[] CalulateMaxDislocationVector(MathNet.Numerics.LinearAlgebra.Vector<double> dislocationVector, int minIndex, int maxIndex, double interval, double arcLengthInterval,
             double minDislocationValue = 0.010, int TOLERANCE = 4)
         {
-            //begning , end , length , avg
+            //beginning , end , length , avg
             double[] retArray = new double[4];
             bool validFlg = false;
-            double begningAngle = 0;
+            double beginningAngle = 0;
             double endAngle = 0;
             int indexValue = 0;
             double sumLength = 0;
@@ -630,7 +630,7 @@ namespace Talrodex.Core
                 {
                     if (validFlg == false)
                     {
-                        begningAngle = tempIndex * interval;
+                        beginningAngle = tempIndex * interval;
                         validFlg = true;
                     }
                     endAngle = tempIndex * interval;
@@ -646,7 +646,7 @@ namespace Talrodex.Core
                     // entries. A run still open when the loop ends is not recorded.
                     if (sumLength > 0.5)
                     {
-                        retArray[0] = begningAngle;
+                        retArray[0] = beginningAngle;
                         retArray[1] = endAngle;
                         retArray[2] = sumLength;
                         retArray[3] = sumDislocation / indexValue;
@@ -695,7 +695,7 @@ namespace Talrodex.Core
                 {
                     // Sides are split at the mean x of all rows, not at the circle centre; side ==
                     // true selects the left points.
-                    bool leftFlg = x < centerX ? true : false;
+                    bool leftFlg = x < centerX;
                     if (side == leftFlg)
                     {
                         coordXList.Add(x);
@@ -847,8 +847,8 @@ namespace Talrodex.Core
                     var leftPart1 = GetCoord(xyp, height, true, 0.030, -0.01);
                     var rightPart1 = GetCoord(xyp, height, false, 0.030, -0.01);
                     //以拟合弧长的一半做为坐标
-                    int leftIndex = (int)leftPart1.RowCount / 2;
-                    int rightIndex = (int)rightPart1.RowCount / 2;
+                    int leftIndex = leftPart1.RowCount / 2;
+                    int rightIndex = rightPart1.RowCount / 2;
                     leftPointArcValue = leftPart1[leftIndex, 0];
                     rightPointArcValue = rightPart1[rightIndex, 0];
                 }
