@@ -88,13 +88,13 @@ namespace Talrodex.Core
         {
             // The angle in degrees between two adjacent scan points. For example, ScanAngle 360
             // with ScanPointNumber 10000 gives 0.036 degrees per row.
-            get { return ScanAngle * 1.0 / ScanPointNumber; }
+            get { return ScanAngle / ScanPointNumber; }
         }
         [JsonIgnore]
         public double ScanIntervalRad
         {
             // The same step as ScanIntervalAngle, in radians.
-            get { return ScanAngle * 1.0 / ScanPointNumber / 180.0 * Math.PI; }
+            get { return ScanAngle / ScanPointNumber / 180.0 * Math.PI; }
         }
         public int ScanPointNumber
         {
@@ -278,10 +278,8 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static int CalculateUniformColIndex(MileageOrder mileageOrder, int col, int fileIndex, int imageWidth = 5000)
         {
-            Tag obj = new Tag(col, fileIndex);
-            Tag temp = obj;
-            int uniformColStart, uniformColEnd;
-            CalculateUniformColIndex(mileageOrder, obj, temp, out uniformColStart, out uniformColEnd, imageWidth);
+            Tag tag = new Tag(col, fileIndex);
+            CalculateUniformColIndex(mileageOrder, tag, tag, out _, out int uniformColEnd, imageWidth);
             // The span's end is the column itself, which FromUniformColIndex maps back in both orders.
             return uniformColEnd;
         }
@@ -405,8 +403,7 @@ namespace Talrodex.Core
         {
             // The ring number is zero-padded to four digits. For example, ring 57 shows as
             // "...,0057环".
-            string tmp = lineCode.GetDescription() + "," + ringNumber.ToString("0000") + "环";
-            return tmp;
+            return lineCode.GetDescription() + "," + ringNumber.ToString("0000") + "环";
         }
         /// <summary>
         /// 根据AI预处理模型识别的分环，生成Tag
@@ -1076,10 +1073,10 @@ namespace Talrodex.Core
                 int nowRingOffset = sortedList.FirstOrDefault().RingNumber;
                 for (int i = 1; i < sortedList.Count(); i++)
                 {
-                    var nowFileInfex = sortedList.ElementAt(i).FileIndex;//当前文件序号
+                    var nowFileIndex = sortedList.ElementAt(i).FileIndex;//当前文件序号
                     var lastFileIndex = sortedList.ElementAt(i - 1).FileIndex;//上一个文件序号
                                                                               //不相邻序
-                    if (Math.Abs(nowFileInfex - lastFileIndex) >= 2)
+                    if (Math.Abs(nowFileIndex - lastFileIndex) >= 2)
                     {
                         nowRingOffset = sortedList.ElementAt(i).RingNumber;
                     }
@@ -1239,7 +1236,7 @@ namespace Talrodex.Core
         }
         #endregion Public Method
 
-        #region Privarte Method
+        #region Private Method
         public Tag Clone()
         {
             // Shallow copy: SegmentInfos and its Segment objects stay shared with the source.
@@ -1283,7 +1280,7 @@ namespace Talrodex.Core
             Segment[] segmentInfos = new Segment[defaultSegments.Length];
 
             //最小二乘拟合圆，使用拟合圆继续推算，而不是初始估算圆
-            Vector<double> circleFit = LeastSquareFit.CircleFit(slice.Coord2D, circle, out Matrix<double> pCoof, true);
+            Vector<double> circleFit = LeastSquareFit.CircleFit(slice.Coord2D, circle, out _, true);
             if (circleFit == null)
             {
                 circleFit = circle;
@@ -1352,7 +1349,7 @@ namespace Talrodex.Core
             double delta = 0.0008726646259971648;
             double minDis = Math.PI;
             double minArg = 0;
-            for (double arg = -3.1415926535897931; arg < 3.1415926535897931; arg += delta)
+            for (double arg = -Math.PI; arg < Math.PI; arg += delta)
             {
                 double x = circle[0] + circle[2] / 2.0 * Math.Cos(arg);
                 double y = circle[1] + circle[2] / 2.0 * Math.Sin(arg);
@@ -1426,6 +1423,6 @@ namespace Talrodex.Core
             return segmentInfo;
         }
 
-        #endregion Privarte Method
+        #endregion Private Method
     }
 }
