@@ -198,8 +198,7 @@ namespace Talrodex.Core
             // Heading is reported as 360 minus the stored value, which reverses its direction of
             // rotation. InterpolateAtUtcTime applies the same flip.
             double headAngle = 360 - HeadAngleSpline.Interpolate(mileage);
-            var coordTrm = new CoordTransform(n, e, h, rollAngle, pitchAngle, headAngle);
-            return coordTrm;
+            return new CoordTransform(n, e, h, rollAngle, pitchAngle, headAngle);
         }
 
         /// <summary>
@@ -231,7 +230,7 @@ namespace Talrodex.Core
                 //线性插值计算坐标等
                 var n = XSpline.Interpolate(gpsSecond);
                 var e = YSpline.Interpolate(gpsSecond);
-                var h2 = ZSpline.Interpolate(gpsSecond);
+                var height = ZSpline.Interpolate(gpsSecond);
                 rollAngle = RollAngleSpline.Interpolate(gpsSecond);
                 pitchAngle = PitchAngleSpline.Interpolate(gpsSecond);
                 // Heading is taken from the nearest sample rather than from its spline. The index
@@ -242,7 +241,7 @@ namespace Talrodex.Core
                 headAngle = 360 - HeadAngle.ElementAtOrDefault(secondIndex);
                 longtitude = LongtitudeSpline.Interpolate(gpsSecond);
                 latitude = LatitudeSpline.Interpolate(gpsSecond);
-                ct = new CoordTransform(n, e, h2, rollAngle, pitchAngle, headAngle);
+                ct = new CoordTransform(n, e, height, rollAngle, pitchAngle, headAngle);
             }
             catch (Exception e)
             {
@@ -256,9 +255,9 @@ namespace Talrodex.Core
             // The reference vector is north, with (east, north) as the axes. The result comes back
             // clockwise in degrees in the range [0, 360).
             Vector2D v0 = new Vector2D(0, 1);
-            Point2D pt_f = new Point2D(fromPoint.Y, fromPoint.X);
-            Point2D pt_t = new Point2D(toPoint.Y, toPoint.X);
-            Vector2D v = pt_f.VectorTo(pt_t);
+            Point2D fromPoint2D = new Point2D(fromPoint.Y, fromPoint.X);
+            Point2D toPoint2D = new Point2D(toPoint.Y, toPoint.X);
+            Vector2D v = fromPoint2D.VectorTo(toPoint2D);
             double headAngle = v0.SignedAngleTo(v, true, false).Degrees;
             return headAngle;
         }
@@ -310,7 +309,7 @@ namespace Talrodex.Core
                     rollAngle = 90 - Math.Acos(0.5 * value / standardGuage) / Math.PI * 180;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
 
             }
@@ -333,7 +332,7 @@ namespace Talrodex.Core
         /// <returns></returns>
         bool ParseIeRecord(string gpsData, out DateTime dateTime, out double gpsWeekSecond, out double latitude, out double longtitude, out double x, out double y, out double z, out double headAngle, out double rollAngle, out double pitchAngle)
         {
-            bool s = false;
+            bool parsed = false;
             dateTime = DateTime.Now;
             // NaN outputs mark a record that failed to parse.
             pitchAngle = headAngle = rollAngle = z = y = x = longtitude = latitude = gpsWeekSecond = double.NaN;
@@ -352,7 +351,7 @@ namespace Talrodex.Core
                 double gpsSecond = Convert.ToDouble(temp[7]);
                 latitude = Convert.ToDouble(temp[8]);
                 longtitude = Convert.ToDouble(temp[9]);
-                double h2 = Convert.ToDouble(temp[10]);
+                double height = Convert.ToDouble(temp[10]);
                 double northing = Convert.ToDouble(temp[11]);
                 double easting = Convert.ToDouble(temp[12]);
                 // Fractional seconds are dropped here but kept in gpsWeekSecond.
@@ -362,18 +361,18 @@ namespace Talrodex.Core
                 gpsWeekSecond = gpsWeek * 7 * 24 * 60 * 60 + gpsSecond;
                 x = northing;
                 y = easting;
-                z = h2;
+                z = height;
 
                 headAngle = Convert.ToDouble(temp[13]);
                 rollAngle = Convert.ToDouble(temp[14]);
                 pitchAngle = Convert.ToDouble(temp[15]);
-                s = true;
+                parsed = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Console.WriteLine("解析IE轨迹成果文件出错！\n" + gpsData);
             }
-            return s;
+            return parsed;
         }
 
         void PeseduoPosFromTrackCenter(string spaceRouteFilePathName, bool importHeadAngle, bool importRollAngle, bool importPitchAngle, double offsetMileage = 0, double standardGauge = 1.435)
@@ -641,8 +640,8 @@ namespace Talrodex.Core
                 // with one trailing non-record line.
                 var lastText = lines[rowSize - 2];
 
-                var result1 = ParseIeRecord(firstText, out DateTime start, out double t1, out double l1, out double lon1, out double x1, out double y1, out double z1, out double head1, out double roll1, out double pitch1);
-                var result2 = ParseIeRecord(lastText, out DateTime end, out double t2, out double l2, out double lon2, out double x2, out double y2, out double z2, out double head2, out double roll2, out double pitch2);
+                var result1 = ParseIeRecord(firstText, out DateTime start, out _, out _, out _, out _, out _, out _, out _, out _, out _);
+                var result2 = ParseIeRecord(lastText, out DateTime end, out _, out _, out _, out _, out _, out _, out _, out _, out _);
                 if (!result1 || !result2)
                 {
                     YUI.WPF.YControls.YMessageBox.ShowWindow("IE轨迹文件记录读取错误！", true);
@@ -683,7 +682,7 @@ namespace Talrodex.Core
                 Latitude = Records(Latitude); Longtitude = Records(Longtitude);
                 HeadAngle = Records(HeadAngle); RollAngle = Records(RollAngle); PitchAngle = Records(PitchAngle);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 YUI.WPF.YControls.YMessageBox.ShowWindow("解析IE轨迹时间失败！\n时间格式为：年 月 日 时 分 秒 GPS周 GPS秒", true);
             }
