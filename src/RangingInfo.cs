@@ -86,11 +86,11 @@ namespace Talrodex.Core
                 MathNet.Spatial.Euclidean.Point2D p2DStart = new MathNet.Spatial.Euclidean.Point2D(startX, startY);
                 MathNet.Spatial.Euclidean.Point2D p2DEnd = new MathNet.Spatial.Euclidean.Point2D(endX, endY);
                 MathNet.Spatial.Euclidean.Point2D p2DZero = new MathNet.Spatial.Euclidean.Point2D(0, 0);
-                // Despite the names, these flags are true when the point is away from the origin;
-                // points within 0.01 are treated as empty returns and give no distance.
-                bool bIsZeroStart = p2DStart.DistanceTo(p2DZero) > 0.01;
-                bool bIsZeroEnd = p2DEnd.DistanceTo(p2DZero) > 0.01;
-                if (bIsZeroStart && bIsZeroEnd)
+                // Points within 0.01 of the origin are treated as empty returns and give no
+                // distance.
+                bool bIsNonZeroStart = p2DStart.DistanceTo(p2DZero) > 0.01;
+                bool bIsNonZeroEnd = p2DEnd.DistanceTo(p2DZero) > 0.01;
+                if (bIsNonZeroStart && bIsNonZeroEnd)
                 {
                     // Writes the rounded coordinates back into the caller's points, so a
                     // successful call changes Points as a side effect.
@@ -140,24 +140,23 @@ namespace Talrodex.Core
                 MathNet.Spatial.Euclidean.Point2D p2DSF = new MathNet.Spatial.Euclidean.Point2D(sfX, sfY);
                 MathNet.Spatial.Euclidean.Point2D p2DEF = new MathNet.Spatial.Euclidean.Point2D(efX, efY);
                 MathNet.Spatial.Euclidean.Point2D p2DC = new MathNet.Spatial.Euclidean.Point2D(centerX, centerY);
-                // Neighbours within 1.5 of the centre are rejected; the flag names are swapped
-                // relative to the points they test.
-                bool bIsOkEnd = p2DSF.DistanceTo(p2DC) > 1.5;
-                bool bIsOkStart = p2DEF.DistanceTo(p2DC) > 1.5;
-                if (bIsOkEnd && bIsOkStart)
+                // Neighbours within 1.5 of the centre are rejected.
+                bool bIsOkStart = p2DSF.DistanceTo(p2DC) > 1.5;
+                bool bIsOkEnd = p2DEF.DistanceTo(p2DC) > 1.5;
+                if (bIsOkStart && bIsOkEnd)
                 {
                     // Positive means the earlier row lies farther from the centre. Example: radii
                     // 2.705 and 2.700 give 0.005; radii 2.73 and 2.70 give 0.03, which becomes
                     // NaN.
-                    double disslocation = Math.Round(p2DSF.DistanceTo(p2DC) - p2DEF.DistanceTo(p2DC), 4);
-                    if (Math.Abs(disslocation) >= 0.02)
-                    { disslocation = double.NaN; }
+                    double dislocation = Math.Round(p2DSF.DistanceTo(p2DC) - p2DEF.DistanceTo(p2DC), 4);
+                    if (Math.Abs(dislocation) >= 0.02)
+                    { dislocation = double.NaN; }
 
                     distance = new RangingDistance()
                     {
                         StartName = pointF.Name,
                         EndName = pointF.Name,
-                        Distance = disslocation
+                        Distance = dislocation
                     };
                 }
             }

@@ -287,11 +287,8 @@ namespace Talrodex.Core
             // mileage direction.
             point[0] = targetPoint2D.Y * -1;
             point[1] = targetPoint2D.X;
-            var end_index = 0.0;
-            var dur_time = 0.0;
-             
             // The pose is interpolated at this slice's GPSTime, so GPSTime must be set beforehand.
-            var posTransform = pos.InterpolateAtUtcTime(this.GPSTime,out headAngle, out hengAngle, out zongAngle, out end_index, out dur_time); //线性插值获取此时刻坐标转换矩阵
+            var posTransform = pos.InterpolateAtUtcTime(this.GPSTime,out headAngle, out hengAngle, out zongAngle, out _, out _); //线性插值获取此时刻坐标转换矩阵
             var pos1 = initialTransform.RotateMatrix * point + initialTransform.Offset;
             var pos2 = posTransform.RotateMatrix * pos1 + posTransform.Offset;
 
@@ -473,42 +470,42 @@ namespace Talrodex.Core
                 points[i] = new Point2D(xArray[i], yArray[i]);
             }
 
-            double leftHeighest = double.NaN, leftHeight = double.NaN;
+            double leftHalfWidth = double.NaN, leftHeight = double.NaN;
             var leftHalfAreaHighestPoints =
                 points.Where(pt => pt.X < trackCenterX - 0.8 && Math.Abs(pt.Y - height - trackCenterY) < minOffset)?.ToList();
             // At least three hits are required, so isolated noise does not count as a platform.
             if (leftHalfAreaHighestPoints?.Count >= 3)
             {
                 var p = leftHalfAreaHighestPoints.OrderByDescending(pt => pt.Y).FirstOrDefault();
-                leftHeighest = Math.Abs(p.X - trackCenterX);
+                leftHalfWidth = Math.Abs(p.X - trackCenterX);
                 leftHeight = p.Y - trackCenterY;
             }
 
-            double rightHeighest = double.NaN, rightHeight = double.NaN;
+            double rightHalfWidth = double.NaN, rightHeight = double.NaN;
             var rightHalfAreaHighestPoints =
                 points.Where(pt => pt.X > trackCenterX + 0.8 && Math.Abs(pt.Y - height - trackCenterY) < minOffset)?.ToList();
             if (rightHalfAreaHighestPoints?.Count >= 3)
             {
                 var p = rightHalfAreaHighestPoints.OrderByDescending(pt => pt.Y).FirstOrDefault();
-                rightHeighest = Math.Abs(p.X - trackCenterX);
+                rightHalfWidth = Math.Abs(p.X - trackCenterX);
                 rightHeight = p.Y - trackCenterY;
             }
 
             // The narrower side wins. NaN compares false, so if only the left side is NaN, the
             // right value is used.
-            if (leftHeighest < rightHeighest || double.IsNaN(rightHeighest))
+            if (leftHalfWidth < rightHalfWidth || double.IsNaN(rightHalfWidth))
             {
-                halfWidth = Math.Round(leftHeighest, 3);
+                halfWidth = Math.Round(leftHalfWidth, 3);
                 realHeight = Math.Round(leftHeight, 3);
             }
             else
             {
-                halfWidth = Math.Round(rightHeighest, 3);
+                halfWidth = Math.Round(rightHalfWidth, 3);
                 realHeight = Math.Round(rightHeight, 3);
             }
 
             // If neither side found the platform, both outputs are NaN.
-            if (double.IsNaN(leftHeighest) && double.IsNaN(rightHeighest))
+            if (double.IsNaN(leftHalfWidth) && double.IsNaN(rightHalfWidth))
             {
                 realHeight = halfWidth = double.NaN;
             }
