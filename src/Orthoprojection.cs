@@ -22,8 +22,7 @@ namespace Talrodex.Core
 
             double centerX = orthoParam.CenterX;
             double centerY = orthoParam.CenterY;
-            // Despite its name this holds the radius, half of Diameter.
-            double diameter = orthoParam.Diameter * 0.5;
+            double radius = orthoParam.Diameter * 0.5;
             double vsr = orthoParam.ValidScanAng / 180.0 * Math.PI;
             // The valid arc is centred on straight up. For example, a valid angle of 270 degrees
             // gives minAng = -90 + 45 = -45 degrees.
@@ -49,23 +48,23 @@ namespace Talrodex.Core
             double step = Math.PI * 2 / N;
             for (double angl = -Math.PI / 2; angl < 1.5 * Math.PI; angl += step)
             {
-                double sintest = diameter * Math.Sin(angl) + centerY;
-                double costest = diameter * Math.Cos(angl) + centerX;
+                double wallY = radius * Math.Sin(angl) + centerY;
+                double wallX = radius * Math.Cos(angl) + centerX;
                 // This is the direction of each wall point as seen from the origin, which is the
                 // scanner. Angles below -90 degrees wrap into the -90..270 range so they can be
                 // compared with minAng and maxAng.
-                double angtest = Math.Atan2(sintest, costest);
-                if (angtest < -Math.PI / 2)
+                double wallAngle = Math.Atan2(wallY, wallX);
+                if (wallAngle < -Math.PI / 2)
                 {
-                    angtest = angtest + Math.PI * 2;
+                    wallAngle = wallAngle + Math.PI * 2;
                 }
-                var temp = (int)((angtest - minAng) / resang);
-                if (angtest >= minAng && angtest <= maxAng && temp >= 0 && temp < scanPointNumber)
+                var scanIndex = (int)((wallAngle - minAng) / resang);
+                if (wallAngle >= minAng && wallAngle <= maxAng && scanIndex >= 0 && scanIndex < scanPointNumber)
                 {
 
                     // The last circle sample that falls into a scan-point bin wins. resscan then
                     // maps each scan index to a wall angle about the tunnel centre.
-                    resscan[temp] = angl;
+                    resscan[scanIndex] = angl;
                 }
             }
             var mHeight = resscan[0];
@@ -142,7 +141,7 @@ namespace Talrodex.Core
             }
             if (!endRowIndex.HasValue || endRowIndex >= slices.FirstOrDefault().SrcScanPointNumber - 1)
             {
-                dataEndRow = (int)slices.FirstOrDefault().SrcScanPointNumber - 1;
+                dataEndRow = slices.FirstOrDefault().SrcScanPointNumber - 1;
             }
             else
             {
