@@ -98,10 +98,10 @@ namespace Talrodex.Core
                 // is piecewise linear through them.
                 int intervalScale = 8;//24bit： 2048/256
                 var handdrawLine = Matrix<double>.Build.Dense(33, 2);
-                handdrawLine[0, 0] = (double)0;
-                handdrawLine[0, 1] = (double)0;
+                handdrawLine[0, 0] = 0;
+                handdrawLine[0, 1] = 0;
                 for (int i = 1; i <= 31; i++) {
-                    handdrawLine[i, 0] = (double)intervalScale * i;
+                    handdrawLine[i, 0] = intervalScale * i;
                 }
                 for (int i = 1; i <= 5; i++) {
                     handdrawLine[i, 1] = handdrawLine[i, 0] * 0.97;
@@ -116,23 +116,23 @@ namespace Talrodex.Core
                 for (int i = 29; i <= 31; i++) {
                     handdrawLine[i, 1] = handdrawLine[i, 0] * 0.98;
                 }
-                handdrawLine[32, 0] = (double)maxScale;
-                handdrawLine[32, 1] = (double)maxScale;
+                handdrawLine[32, 0] = maxScale;
+                handdrawLine[32, 1] = maxScale;
                 // Knot x values rise strictly, as InterpolateSorted requires. Inputs above 255 are
                 // extrapolated and then cast to byte.
                 var fun = MathNet.Numerics.Interpolation.LinearSpline.InterpolateSorted(handdrawLine.Column(0).ToArray(), handdrawLine.Column(1).ToArray());
                 for (int i = 0; i < srcReflection.Length; i++) {
-                    newGrayScale[i] = (byte)fun.Interpolate((double)srcReflection[i]);
+                    newGrayScale[i] = (byte)fun.Interpolate(srcReflection[i]);
                 }
             } 
             if (ringCode == ScanObjectCode.Horseshoe) {
                 int maxScale = 255;
                 int intervalScale = 8;//24bit： 2048/256
                 var handdrawLine = Matrix<double>.Build.Dense(33, 2);
-                handdrawLine[0, 0] = (double)0;
-                handdrawLine[0, 1] = (double)0;
+                handdrawLine[0, 0] = 0;
+                handdrawLine[0, 1] = 0;
                 for (int i = 1; i <= 31; i++) {
-                    handdrawLine[i, 0] = (double)intervalScale * i;
+                    handdrawLine[i, 0] = intervalScale * i;
                 }
                 for (int i = 1; i <= 5; i++) {
                     handdrawLine[i, 1] = handdrawLine[i, 0] * 0.5;
@@ -148,11 +148,11 @@ namespace Talrodex.Core
                 for (int i = 29; i <= 31; i++) {
                     handdrawLine[i, 1] = 205 + (handdrawLine[i, 0] - 232) * 2;
                 }
-                handdrawLine[32, 0] = (double)maxScale;
-                handdrawLine[32, 1] = (double)maxScale;
+                handdrawLine[32, 0] = maxScale;
+                handdrawLine[32, 1] = maxScale;
                 var fun = MathNet.Numerics.Interpolation.LinearSpline.InterpolateSorted(handdrawLine.Column(0).ToArray(), handdrawLine.Column(1).ToArray());
                 for (int i = 0; i < srcReflection.Length; i++) {
-                    newGrayScale[i] = (byte)fun.Interpolate((double)srcReflection[i]);
+                    newGrayScale[i] = (byte)fun.Interpolate(srcReflection[i]);
                 }
                 
             } 
@@ -204,15 +204,15 @@ namespace Talrodex.Core
             double length = end - start;
             // The count is truncated. For example, length 1 and interval 0.003 give 333 samples,
             // and all samples lie in [0,1), not in pixel or metre units.
-            var num = (int)(length / interval);
-            if (num < 0 || num > 100000) {
+            var count = (int)(length / interval);
+            if (count < 0 || count > 100000) {
                 return null;
             }
-            var array = new double[num];
-            for (int i = 0; i < num; i++) {
-                array[i] = i * 1.0 / num;
+            var samples = new double[count];
+            for (int i = 0; i < count; i++) {
+                samples[i] = i * 1.0 / count;
             }
-            return array;
+            return samples;
         }
 
         /// <summary>
@@ -245,21 +245,21 @@ namespace Talrodex.Core
                 heightArray[i - trackBaltCenterIndex] = instrumentHeight * Math.Tan(angle / 180.0 * Math.PI);
             }
             //获取轨道起点处的高度
-            double trackrightHighHeight = heightArray[trackStartIndex - trackBaltCenterIndex - 1];
+            double trackStartHeight = heightArray[trackStartIndex - trackBaltCenterIndex - 1];
             for (int i = trackStartIndex; i <= trackEndIndex; i++) {
                 // Track points rise by a fixed 0.5 mm per index above the last computed height.
-                heightArray[i - trackBaltCenterIndex] = trackrightHighHeight + (i - trackStartIndex) * (0.5 / 1000);
+                heightArray[i - trackBaltCenterIndex] = trackStartHeight + (i - trackStartIndex) * (0.5 / 1000);
             }
-            double[] interplateArray = new double[beginOffset];
+            double[] interpolateArray = new double[beginOffset];
             double leftMinLow = heightArray[0];
             double rightMaxTop = heightArray[beginOffset - 1];
             double diff = rightMaxTop - leftMinLow;
             for (int i = 0; i < beginOffset; i++) {
                 // Heights are normalized to 0..1 and must increase for the spline keys. A zero
                 // diff gives NaN.
-                interplateArray[i] = (heightArray[i] - leftMinLow) / diff;
+                interpolateArray[i] = (heightArray[i] - leftMinLow) / diff;
             }
-            return interplateArray;
+            return interpolateArray;
         }
     
 
@@ -303,19 +303,19 @@ namespace Talrodex.Core
             int disArrYLen = disArrY.Length;
             int destWidth = disArrX.Length;
             //最终需要横轴方向为标准轨距，纵轴方向为线路长度
-            Matrix<double> ArrTemp = Matrix<double>.Build.Dense(destWidth, oriWidth);
+            Matrix<double> sectionResampled = Matrix<double>.Build.Dense(destWidth, oriWidth);
             // The first pass resamples every column across the section. The second pass resamples
             // every row along the line.
             for (int i = 0; i < oriWidth; i++) {
                 double[] valRs = srcIntensity.Column(i).ToArray();
                 var fun = MathNet.Numerics.Interpolation.LinearSpline.InterpolateSorted(keys, valRs);
                 for (int j = 0; j < destWidth; j++) {
-                    ArrTemp[j, i] = fun.Interpolate(disArrX[j]);
+                    sectionResampled[j, i] = fun.Interpolate(disArrX[j]);
                 }
             }
             Matrix<double> resMat = Matrix<double>.Build.Dense(destWidth, disArrYLen);
             for (int r = 0; r < destWidth; r++) {
-                double[] valRs = ArrTemp.Row(r).ToArray();
+                double[] valRs = sectionResampled.Row(r).ToArray();
                 // oriDisArrX holds i/oriWidth fractions, so disArrY values in metres beyond 1 fall
                 // outside the range and are extrapolated.
                 var fun2 = MathNet.Numerics.Interpolation.LinearSpline.InterpolateSorted(oriDisArrX, valRs);

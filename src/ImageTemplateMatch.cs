@@ -52,15 +52,13 @@ namespace Talrodex.Core
             //绘制
             if (previewImage != "") {
                 for (int i = 0; i < res.Count; i++) {
-                    // Here x holds the top and y holds the left, so the Rect gets (left, top) in
-                    // its proper order.
-                    double x = res[i][1];
-                    double y = res[i][0];
+                    double top = res[i][1];
+                    double left = res[i][0];
                     double width = res[i][2] - res[i][0];
                     double height = res[i][3] - res[i][1];
-                    var rec = new Rect((int)y, (int)x, (int)width, (int)height);
+                    var rec = new Rect((int)left, (int)top, (int)width, (int)height);
                     Cv2.Rectangle(image, rec, Scalar.Black, 3);
-                    Cv2.PutText(image, res[i][4].ToString("f2"), new Point(y, x), HersheyFonts.HersheyPlain, 5, Scalar.Red, 5);
+                    Cv2.PutText(image, res[i][4].ToString("f2"), new Point(left, top), HersheyFonts.HersheyPlain, 5, Scalar.Red, 5);
                 }
                 Cv2.ImWrite(previewImage, image);
             }
