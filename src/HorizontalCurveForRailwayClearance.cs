@@ -85,11 +85,10 @@ namespace Talrodex.Core
             // Takes the smallest of all six line and curve mileages. Zero-valued unset fields pull
             // this minimum down to 0.
             get {
-                var temp0 = Math.Min(LineStartMileage, LineEndMileage);
-                var temp1 = Math.Min(LeftCurveStartMileage, LeftCurveEndMileage);
-                var temp2 = Math.Min(RightCurveStartMileage, RightCurveEndMileage);
-                var min = Math.Min(Math.Min(temp0, temp1), temp2);
-                return min;
+                var lineMin = Math.Min(LineStartMileage, LineEndMileage);
+                var leftCurveMin = Math.Min(LeftCurveStartMileage, LeftCurveEndMileage);
+                var rightCurveMin = Math.Min(RightCurveStartMileage, RightCurveEndMileage);
+                return Math.Min(Math.Min(lineMin, leftCurveMin), rightCurveMin);
             }
         }
 
@@ -98,11 +97,10 @@ namespace Talrodex.Core
         /// </summary>
         public double MaxMileage {
             get {
-                var temp0 = Math.Max(LineStartMileage, LineEndMileage);
-                var temp1 = Math.Max(LeftCurveStartMileage, LeftCurveEndMileage);
-                var temp2 = Math.Max(RightCurveStartMileage, RightCurveEndMileage);
-                var max = Math.Max(Math.Max(temp0, temp1), temp2);
-                return max;
+                var lineMax = Math.Max(LineStartMileage, LineEndMileage);
+                var leftCurveMax = Math.Max(LeftCurveStartMileage, LeftCurveEndMileage);
+                var rightCurveMax = Math.Max(RightCurveStartMileage, RightCurveEndMileage);
+                return Math.Max(Math.Max(lineMax, leftCurveMax), rightCurveMax);
             }
         }
 
@@ -123,24 +121,23 @@ namespace Talrodex.Core
         /// </summary>
         public string StartEndMileage {
             get {
-                var leftMinMileage = Math.Min(this.LineStartMileage, this.LineEndMileage);
-                var rightMinMileage = Math.Min(this.LeftCurveStartMileage, this.LeftCurveEndMileage);
-                var rig = Math.Min(this.RightCurveStartMileage, this.RightCurveEndMileage);
-                var leftMaxMileage = Math.Max(this.LineStartMileage, this.LineEndMileage);
-                var rightMaxMileage = Math.Max(this.LeftCurveStartMileage, this.LeftCurveEndMileage);
-                var rigMax = Math.Max(this.RightCurveStartMileage, this.RightCurveEndMileage);
-                var min = Math.Round(Math.Min(Math.Min(leftMinMileage, rightMinMileage), rig), 2);
-                var max = Math.Round(Math.Max(Math.Max(leftMaxMileage, rightMaxMileage), rigMax), 2);
+                var lineMin = Math.Min(this.LineStartMileage, this.LineEndMileage);
+                var leftCurveMin = Math.Min(this.LeftCurveStartMileage, this.LeftCurveEndMileage);
+                var rightCurveMin = Math.Min(this.RightCurveStartMileage, this.RightCurveEndMileage);
+                var lineMax = Math.Max(this.LineStartMileage, this.LineEndMileage);
+                var leftCurveMax = Math.Max(this.LeftCurveStartMileage, this.LeftCurveEndMileage);
+                var rightCurveMax = Math.Max(this.RightCurveStartMileage, this.RightCurveEndMileage);
+                var min = Math.Round(Math.Min(Math.Min(lineMin, leftCurveMin), rightCurveMin), 2);
+                var max = Math.Round(Math.Max(Math.Max(lineMax, leftCurveMax), rightCurveMax), 2);
                 //起点1****.**
-                double minm = Math.Floor(min / 1000.0);
+                double minKm = Math.Floor(min / 1000.0);
                 // Both chainages are rounded to the 2 decimals shown before the kilometres are split
                 // off, so 21999.996 gives "K22+000.00".
-                var point1 = Math.Round(min - minm * 1000, 2).ToString("000.00");
+                var point1 = Math.Round(min - minKm * 1000, 2).ToString("000.00");
                 //终点1****.**
-                double maxm = Math.Floor(max / 1000.0);
-                var point2 = Math.Round(max - maxm * 1000, 2).ToString("000.00");
-                var StartEndMileage = string.Format("K{0}+{1}-K{2}+{3}", minm, point1, maxm, point2);
-                return StartEndMileage;
+                double maxKm = Math.Floor(max / 1000.0);
+                var point2 = Math.Round(max - maxKm * 1000, 2).ToString("000.00");
+                return string.Format("K{0}+{1}-K{2}+{3}", minKm, point1, maxKm, point2);
             }
         }
 
@@ -150,22 +147,22 @@ namespace Talrodex.Core
         /// </summary>
         public double MinRadius {
             get {
-                var MinRadius = double.NaN;
+                var minRadius = double.NaN;
                 // A non-positive radius counts as absent. Both sides absent gives NaN, and both
                 // present gives the smaller one.
                 if (this.LeftMinCurveRadius <= 0 && this.RightMinCurveRadius > 0) {
-                    MinRadius = this.RightMinCurveRadius;
+                    minRadius = this.RightMinCurveRadius;
                 }
                 if (this.LeftMinCurveRadius > 0 && this.RightMinCurveRadius <= 0) {
-                    MinRadius = this.LeftMinCurveRadius;
+                    minRadius = this.LeftMinCurveRadius;
                 }
                 if (this.LeftMinCurveRadius > 0 && this.RightMinCurveRadius > 0) {
-                    MinRadius = Math.Min(this.LeftMinCurveRadius, this.RightMinCurveRadius);
+                    minRadius = Math.Min(this.LeftMinCurveRadius, this.RightMinCurveRadius);
                 }
                 if (this.LeftMinCurveRadius <= 0 && this.RightMinCurveRadius <= 0) {
-                    MinRadius = double.NaN;
+                    minRadius = double.NaN;
                 }
-                return MinRadius;
+                return minRadius;
             }
         }
 
@@ -176,11 +173,10 @@ namespace Talrodex.Core
             get {
                 // Adds the three span lengths. Overlapping spans are counted again, so the total
                 // can exceed MaxMileage − MinMileage.
-                var temp0 = Math.Abs(LineEndMileage - LineStartMileage);
-                var temp1 = Math.Abs(LeftCurveEndMileage - LeftCurveStartMileage);
-                var temp2 = Math.Abs(RightCurveEndMileage - RightCurveStartMileage);
-                var total = temp0 + temp1 + temp2;
-                return total;
+                var lineLength = Math.Abs(LineEndMileage - LineStartMileage);
+                var leftCurveLength = Math.Abs(LeftCurveEndMileage - LeftCurveStartMileage);
+                var rightCurveLength = Math.Abs(RightCurveEndMileage - RightCurveStartMileage);
+                return lineLength + leftCurveLength + rightCurveLength;
             }
         }
 
