@@ -116,8 +116,8 @@ namespace Talrodex.Core
             if (directory == null || !directory.Exists) return null;
             var ext = new List<string> { ".point" };
             var pointList = new List<ControlPoint>();
-            var directorys = System.IO.Directory.GetDirectories(directory.FullName).OrderBy(s=>s);
-            foreach (var item in directorys) {
+            var directories = System.IO.Directory.GetDirectories(directory.FullName).OrderBy(s=>s);
+            foreach (var item in directories) {
                 // Path.GetExtension keeps the case, so ".POINT" does not match the ".point" entry.
                 var fileInfos = System.IO.Directory.GetFiles(item, "*.*", System.IO.SearchOption.TopDirectoryOnly).Where(s => ext.Contains(System.IO.Path.GetExtension(s))).ToList();
                 // A subfolder is used only when it holds exactly one .point file. Folders with

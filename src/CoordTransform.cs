@@ -43,22 +43,22 @@ namespace Talrodex.Core
             RotateMatrix = Matrix<double>.Build.Dense(3, 3);
 
             // Angles in radians
-            var roll2 = roll / 180.0 * Math.PI;
-            var pitch2 = pitch / 180.0 * Math.PI;
-            var head2 = head / 180.0 * Math.PI;
+            var rollRad = roll / 180.0 * Math.PI;
+            var pitchRad = pitch / 180.0 * Math.PI;
+            var headRad = head / 180.0 * Math.PI;
             // The matrix is built from roll, pitch and heading as they are combined here; changing
             // any term changes every transformed point.
-            RotateMatrix[0, 0] = Math.Cos(pitch2) * Math.Cos(head2);
-            RotateMatrix[0, 1] = Math.Cos(roll2) * Math.Sin(head2) + Math.Sin(roll2) * Math.Sin(pitch2) * Math.Cos(head2);
-            RotateMatrix[0, 2] = Math.Sin(roll2) * Math.Sin(head2) - Math.Cos(roll2) * Math.Sin(pitch2) * Math.Cos(head2);
+            RotateMatrix[0, 0] = Math.Cos(pitchRad) * Math.Cos(headRad);
+            RotateMatrix[0, 1] = Math.Cos(rollRad) * Math.Sin(headRad) + Math.Sin(rollRad) * Math.Sin(pitchRad) * Math.Cos(headRad);
+            RotateMatrix[0, 2] = Math.Sin(rollRad) * Math.Sin(headRad) - Math.Cos(rollRad) * Math.Sin(pitchRad) * Math.Cos(headRad);
 
-            RotateMatrix[1, 0] = -1 * Math.Cos(pitch2) * Math.Sin(head2);
-            RotateMatrix[1, 1] = Math.Cos(roll2) * Math.Cos(head2) - Math.Sin(roll2) * Math.Sin(pitch2) * Math.Sin(head2);
-            RotateMatrix[1, 2] = Math.Sin(roll2) * Math.Cos(head2) + Math.Cos(roll2) * Math.Sin(pitch2) * Math.Sin(head2);
+            RotateMatrix[1, 0] = -1 * Math.Cos(pitchRad) * Math.Sin(headRad);
+            RotateMatrix[1, 1] = Math.Cos(rollRad) * Math.Cos(headRad) - Math.Sin(rollRad) * Math.Sin(pitchRad) * Math.Sin(headRad);
+            RotateMatrix[1, 2] = Math.Sin(rollRad) * Math.Cos(headRad) + Math.Cos(rollRad) * Math.Sin(pitchRad) * Math.Sin(headRad);
 
-            RotateMatrix[2, 0] = Math.Sin(pitch2);
-            RotateMatrix[2, 1] = -1 * Math.Sin(roll2) * Math.Cos(pitch2);
-            RotateMatrix[2, 2] = Math.Cos(roll2) * Math.Cos(pitch2);
+            RotateMatrix[2, 0] = Math.Sin(pitchRad);
+            RotateMatrix[2, 1] = -1 * Math.Sin(rollRad) * Math.Cos(pitchRad);
+            RotateMatrix[2, 2] = Math.Cos(rollRad) * Math.Cos(pitchRad);
         }
 
         /// <summary>

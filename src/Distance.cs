@@ -122,16 +122,16 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static double PointToShapeDistance(double pointX0, double pointY0, object shape)
         {
-            double toShptDistance = 0;
+            double toShapeDistance = 0;
             // Only Rect, Polyline, Polygon and Point are accepted; any other type, null included,
             // throws.
             if (shape is Rect rectangle)
             {
-                toShptDistance = PointToRectangleDistance(pointX0, pointY0, rectangle.Left, rectangle.Right, rectangle.Top, rectangle.Bottom);
+                toShapeDistance = PointToRectangleDistance(pointX0, pointY0, rectangle.Left, rectangle.Right, rectangle.Top, rectangle.Bottom);
             }
             else if (shape is Polyline polyline)
             {
-                toShptDistance = PointToPolylineDistance(pointX0, pointY0, polyline.Points.ToList());
+                toShapeDistance = PointToPolylineDistance(pointX0, pointY0, polyline.Points.ToList());
             }
             else if (shape is Polygon polygon)
             {
@@ -139,17 +139,17 @@ namespace Talrodex.Core
                 // measured. An empty polygon throws here.
                 var points = polygon.Points.ToList();
                 points.Add(points[0]);
-                toShptDistance = PointToPolylineDistance(pointX0, pointY0, points);
+                toShapeDistance = PointToPolylineDistance(pointX0, pointY0, points);
             }
             else if (shape is Point point)
             {
-                toShptDistance = PointToPointDistance(pointX0, pointY0, point.X, point.Y);
+                toShapeDistance = PointToPointDistance(pointX0, pointY0, point.X, point.Y);
             }
             else
             {
                 throw new Exception("形状暂不支持");
             }
-            return toShptDistance;
+            return toShapeDistance;
         }
     }
 }

@@ -126,7 +126,7 @@ namespace Talrodex.Core
 
                             // Columns 5, 10, 11 and 12 are read after whitespace runs are turned
                             // into commas. The mileage is floored to whole metres.
-                            var temMile = (double)Math.Floor(Convert.ToDouble(lines[5]));
+                            var temMile = Math.Floor(Convert.ToDouble(lines[5]));
                             var temYaw = Convert.ToDouble(lines[10]);
                             var temX = Convert.ToDouble(lines[11]);
                             var temY = Convert.ToDouble(lines[12]);

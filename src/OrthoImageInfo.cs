@@ -42,17 +42,17 @@ namespace Talrodex.Core
             }
             // When no pattern matches, both mileages stay 0 rather than double.MinValue.
             StartMileage = EndMileage = 0;
-            string patternS = @"(\d+\+\d+\.\d+)";
+            string pattern = @"(\d+\+\d+\.\d+)";
             // Matches text like "12+345.67". The decimal part is required, so "12+345" does not
             // match.
-            var matches = Regex.Matches(fileName, patternS);
-            int num = 0;
+            var matches = Regex.Matches(fileName, pattern);
+            int matchNumber = 0;
             foreach (Match match in matches) {
-                num++;
+                matchNumber++;
                 string[] tmps = match.Value.Split('+');
                 int.TryParse(tmps[0], out int m);
                 double.TryParse(tmps[1], out double n);
-                switch (num) {
+                switch (matchNumber) {
                     case 1:
                         // "12+345.67" becomes 12*1000+345.67 = 12345.67. Any match after the
                         // second is ignored.

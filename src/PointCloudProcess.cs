@@ -169,8 +169,8 @@ namespace Talrodex.Core
         public static void ComputeTransfomationBySvd(Matrix source, Matrix target, out Matrix R, out Matrix t)
         {
             //计算两个点集的重心坐标重心坐标
-            source = SubtractCenter(source, out Matrix source_center);
-            target = SubtractCenter(target, out Matrix target_center);
+            source = SubtractCenter(source, out Matrix sourceCenter);
+            target = SubtractCenter(target, out Matrix targetCenter);
             Matrix<double> H = source.Transpose().Multiply(target);
             //对H奇异值分解
             var svd = H.Svd();
@@ -182,7 +182,7 @@ namespace Talrodex.Core
                 V.SetColumn(V.ColumnCount - 1, -V.Column(V.ColumnCount - 1));
             R = (DenseMatrix)V.Multiply(svd.U.Transpose());
             //计算平移分量
-            t = (DenseMatrix)(target_center - R.Multiply(source_center));
+            t = (DenseMatrix)(targetCenter - R.Multiply(sourceCenter));
         }
 
         /// <summary>
@@ -829,14 +829,13 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static double Percentile(double[] vector, double percent)
         {
-            double[] vector2 = (double[])vector.Clone();
-            vector2.Sort();
+            double[] sorted = (double[])vector.Clone();
+            sorted.Sort();
             // Convert.ToInt32 rounds half to even rather than truncating. With 10 values and
             // percent 0.8 the index is 8, which is the ninth smallest. A percent of 1.0, or a
             // product that rounds up to Length, indexes past the end and throws. An empty vector
             // always throws.
-            var diffNegative = vector2[Convert.ToInt32(vector2.Length * percent)];//正序排列后取vector.Length*percent处的值
-            return diffNegative;
+            return sorted[Convert.ToInt32(sorted.Length * percent)];//正序排列后取vector.Length*percent处的值
         }
 
         /// <summary>
@@ -847,15 +846,15 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static Matrix SubtractCenter(Matrix points, out Matrix center)
         {
-            var temp = points.ColumnSums();
-            temp /= points.RowCount;
-            center = (Matrix)temp.ToColumnMatrix();
+            var mean = points.ColumnSums();
+            mean /= points.RowCount;
+            center = (Matrix)mean.ToColumnMatrix();
             DenseMatrix subtract = new DenseMatrix(points.RowCount, points.ColumnCount);
             for (int i = 0; i < points.ColumnCount; i++)
             {
                 // This removes each column's mean. For rows (1,2) and (3,4) the centre is (2,3)
                 // and the result is (-1,-1),(1,1). An empty matrix divides by zero and gives NaN.
-                subtract.SetColumn(i, points.Column(i) - temp[i]);
+                subtract.SetColumn(i, points.Column(i) - mean[i]);
             }
             return subtract;
         }

@@ -617,7 +617,7 @@ namespace Talrodex.Core
         {
             // The date-time is written as a 14-digit stamp, for example "20240102030405.trk" under
             // sensor.
-            return Path.Combine(Path.Combine(BaseDirectory.FullName, $"sensor/{time:yyyyMMddHHmmss}.trk"));
+            return Path.Combine(BaseDirectory.FullName, $"sensor/{time:yyyyMMddHHmmss}.trk");
         }
 
         /// <summary>
