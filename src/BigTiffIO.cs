@@ -225,7 +225,7 @@ namespace Talrodex.Core
         {
             // The result keeps the input order. Unchanged images keep their own path, and padded
             // ones point at a new file.
-            string[] CorrectPhotos = new string[imageFiles.Count];
+            string[] correctPhotos = new string[imageFiles.Count];
             int[] heights = new int[imageFiles.Count];
             for (int i = 0; i < imageFiles.Count; i++)
             {
@@ -271,16 +271,16 @@ namespace Talrodex.Core
                             // earlier file of that name is overwritten.
                             string newFilePath = System.IO.Path.ChangeExtension(imageFiles[i], ".height.tiff");
                             newImage.Save(newFilePath, System.Drawing.Imaging.ImageFormat.Tiff);
-                            CorrectPhotos[i] = newFilePath;
+                            correctPhotos[i] = newFilePath;
                         }
                     }
                 }
                 else
                 {
-                    CorrectPhotos[i] = imageFiles[i];
+                    correctPhotos[i] = imageFiles[i];
                 }
             }
-            return CorrectPhotos;
+            return correctPhotos;
         }
         /// <summary>
         /// 列合成，4Band8Bit影像 且转灰度
@@ -297,7 +297,7 @@ namespace Talrodex.Core
                 return false;
             }
             bool hasTemporaryFiles = false;
-            string[] CorrectPhotos = new string[originalImagePathList.Count];
+            string[] correctPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
                 // The extension check is case-sensitive. Only ".tif" and ".tiff" are read
@@ -310,12 +310,12 @@ namespace Talrodex.Core
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
                     using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
                     bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
-                    CorrectPhotos[i] = outputPath;
+                    correctPhotos[i] = outputPath;
                     hasTemporaryFiles = true;
                 }
                 else
                 {
-                    CorrectPhotos[i] = originalImagePathList[i];
+                    correctPhotos[i] = originalImagePathList[i];
                 }
             }
 
@@ -325,7 +325,7 @@ namespace Talrodex.Core
                 using (Tiff bigTiff = Tiff.Open(bigTiffOutputPath, "w"))
                 {
                     int imageHeight = 0;
-                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                    using (var oneTiff = Tiff.Open(correctPhotos[0], "r"))
                     {
                         // The output height comes from the first image; the others must have at least
                         // as many rows.
@@ -335,7 +335,7 @@ namespace Talrodex.Core
                     int[] widthList = new int[originalImagePathList.Count];
                     for (int i = 0; i < originalImagePathList.Count; i++)
                     {
-                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                        subTif[i] = Tiff.Open(correctPhotos[i], "r");
                         widthList[i] = subTif[i].GetField(TiffTag.IMAGEWIDTH)[0].ToInt();
                     }
                     // Each inner seam loses nullWidth pixels on both sides. Three 1000-wide images
@@ -424,10 +424,10 @@ namespace Talrodex.Core
                 // originals and stay.
                 if (hasTemporaryFiles)
                 {
-                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    for (int i = 0; i < correctPhotos.Length; i++)
                     {
-                        if (CorrectPhotos[i] != originalImagePathList[i])
-                            File.Delete(CorrectPhotos[i]);
+                        if (correctPhotos[i] != originalImagePathList[i])
+                            File.Delete(correctPhotos[i]);
                     }
                 }
             }
@@ -447,7 +447,7 @@ namespace Talrodex.Core
                 return false;
             }
             bool hasTemporaryFiles = false;
-            string[] CorrectPhotos = new string[originalImagePathList.Count];
+            string[] correctPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
                 if (System.IO.Path.GetExtension(originalImagePathList[i]) != ".tif" &&
@@ -456,12 +456,12 @@ namespace Talrodex.Core
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
                     using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
                     bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
-                    CorrectPhotos[i] = outputPath;
+                    correctPhotos[i] = outputPath;
                     hasTemporaryFiles = true;
                 }
                 else
                 {
-                    CorrectPhotos[i] = originalImagePathList[i];
+                    correctPhotos[i] = originalImagePathList[i];
                 }
             }
 
@@ -472,7 +472,7 @@ namespace Talrodex.Core
                 {
                     int imageHeight = 0;
                     int width = 0;
-                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                    using (var oneTiff = Tiff.Open(correctPhotos[0], "r"))
                     {
                         // Width and height come from the first image. All images must share them,
                         // because each takes a slot of exactly this width.
@@ -482,7 +482,7 @@ namespace Talrodex.Core
 
                     for (int i = 0; i < originalImagePathList.Count; i++)
                     {
-                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                        subTif[i] = Tiff.Open(correctPhotos[i], "r");
                     }
                     int widthAll = width * originalImagePathList.Count;
                     bigTiff.SetField(TiffTag.IMAGEWIDTH, widthAll);
@@ -529,10 +529,10 @@ namespace Talrodex.Core
                 }
                 if (hasTemporaryFiles)
                 {
-                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    for (int i = 0; i < correctPhotos.Length; i++)
                     {
-                        if (CorrectPhotos[i] != originalImagePathList[i])
-                            File.Delete(CorrectPhotos[i]);
+                        if (correctPhotos[i] != originalImagePathList[i])
+                            File.Delete(correctPhotos[i]);
                     }
                 }
             }
@@ -641,7 +641,7 @@ namespace Talrodex.Core
                 return false;
             }
             bool hasTemporaryFiles = false;
-            string[] CorrectPhotos = new string[originalImagePathList.Count];
+            string[] correctPhotos = new string[originalImagePathList.Count];
             for (int i = 0; i < originalImagePathList.Count; i++)
             {
                 if (System.IO.Path.GetExtension(originalImagePathList[i]) != ".tif" &&
@@ -650,12 +650,12 @@ namespace Talrodex.Core
                     string outputPath = System.IO.Path.ChangeExtension(originalImagePathList[i], "tmp.tiff");
                     using Bitmap bitmap = new Bitmap(originalImagePathList[i]);
                     bitmap.Save(outputPath, System.Drawing.Imaging.ImageFormat.Tiff);
-                    CorrectPhotos[i] = outputPath;
+                    correctPhotos[i] = outputPath;
                     hasTemporaryFiles = true;
                 }
                 else
                 {
-                    CorrectPhotos[i] = originalImagePathList[i];
+                    correctPhotos[i] = originalImagePathList[i];
                 }
             }
 
@@ -666,7 +666,7 @@ namespace Talrodex.Core
                 {
                     int imageHeight = 0;
                     int width = 0;
-                    using (var oneTiff = Tiff.Open(CorrectPhotos[0], "r"))
+                    using (var oneTiff = Tiff.Open(correctPhotos[0], "r"))
                     {
                         // Width and height come from the first image. Every image must share them and
                         // be 3-channel 8-bit contiguous, because rows are copied byte for byte.
@@ -676,7 +676,7 @@ namespace Talrodex.Core
 
                     for (int i = 0; i < originalImagePathList.Count; i++)
                     {
-                        subTif[i] = Tiff.Open(CorrectPhotos[i], "r");
+                        subTif[i] = Tiff.Open(correctPhotos[i], "r");
                     }
                     int widthAll = width * originalImagePathList.Count;
 
@@ -721,11 +721,11 @@ namespace Talrodex.Core
                 }
                 if (hasTemporaryFiles)
                 {
-                    for (int i = 0; i < CorrectPhotos.Length; i++)
+                    for (int i = 0; i < correctPhotos.Length; i++)
                     {
                         // Only temporary TIFFs made from non-TIFF inputs are removed.
-                        if (CorrectPhotos[i] != originalImagePathList[i])
-                            File.Delete(CorrectPhotos[i]);
+                        if (correctPhotos[i] != originalImagePathList[i])
+                            File.Delete(correctPhotos[i]);
                     }
                 }
             }
@@ -806,13 +806,13 @@ namespace Talrodex.Core
                     byte[,] byteArray = new byte[height, width];
                     // Each row is read whole, because scanline access cannot start mid-row. Only
                     // columns x0..x1-1 are kept.
-                    byte[] OneScanline = new byte[imageWidth];
+                    byte[] oneScanline = new byte[imageWidth];
                     for (int j = y0; j < y1; j++)
                     {
-                        img.ReadScanline(OneScanline, j);
+                        img.ReadScanline(oneScanline, j);
                         for (int i = x0; i < x1; i++)
                         {
-                            byteArray[j - y0, i - x0] = OneScanline[i];
+                            byteArray[j - y0, i - x0] = oneScanline[i];
                         }
                     }
                     return byteArray;
@@ -839,9 +839,9 @@ namespace Talrodex.Core
                 if (compression == Compression.LZW || compression == Compression.PACKBITS) { isCompression = true; } //LZW或PackBits压缩      
                 if (samplesPerPixel == 1 && bitsPerSample == 8 && !isCompression)
                 {
-                    byte[] OneScanline = new byte[imageWidth];
-                    img.ReadScanline(OneScanline, y);
-                    return OneScanline[x];
+                    byte[] oneScanline = new byte[imageWidth];
+                    img.ReadScanline(oneScanline, y);
+                    return oneScanline[x];
                 }
             }
             throw new Exception("不支持该影像");
@@ -882,32 +882,32 @@ namespace Talrodex.Core
                 {
                     int width = x1 - x0;
                     int height = y1 - y0;
-                    byte[,] ByteArrayB = new byte[height, width];
-                    byte[,] ByteArrayG = new byte[height, width];
-                    byte[,] ByteArrayR = new byte[height, width];
-                    byte[] OneScanline = new byte[imageWidth * 3];
+                    byte[,] byteArrayB = new byte[height, width];
+                    byte[,] byteArrayG = new byte[height, width];
+                    byte[,] byteArrayR = new byte[height, width];
+                    byte[] oneScanline = new byte[imageWidth * 3];
                     for (int j = y0; j < y1; j++)
                     {
-                        img.ReadScanline(OneScanline, j);
+                        img.ReadScanline(oneScanline, j);
                         for (int i = x0; i < x1; i++)
                         {
-                            // Sample 0 goes into ByteArrayB, sample 1 into ByteArrayG, and sample
-                            // 2 into ByteArrayR.
-                            ByteArrayB[j - y0, i - x0] = OneScanline[i * 3];
-                            ByteArrayG[j - y0, i - x0] = OneScanline[i * 3 + 1];
-                            ByteArrayR[j - y0, i - x0] = OneScanline[i * 3 + 2];
+                            // Sample 0 goes into byteArrayB, sample 1 into byteArrayG, and sample
+                            // 2 into byteArrayR.
+                            byteArrayB[j - y0, i - x0] = oneScanline[i * 3];
+                            byteArrayG[j - y0, i - x0] = oneScanline[i * 3 + 1];
+                            byteArrayR[j - y0, i - x0] = oneScanline[i * 3 + 2];
                         }
                     }
-                    Mat B = Mat.FromArray(ByteArrayB);
-                    Mat G = Mat.FromArray(ByteArrayG);
-                    Mat R = Mat.FromArray(ByteArrayR);
+                    Mat B = Mat.FromArray(byteArrayB);
+                    Mat G = Mat.FromArray(byteArrayG);
+                    Mat R = Mat.FromArray(byteArrayR);
                     // This is allocated as height by width by 3 channels of the single-channel
                     // type.
-                    Mat DATA = new Mat(new int[] { height, width, samplesPerPixel }, R.Type());
+                    Mat data = new Mat(new int[] { height, width, samplesPerPixel }, R.Type());
                     // The merge order is R, G, B, so sample 2 ends up as channel 0 and sample 0 as
                     // channel 2. An RGB-stored TIFF comes out in OpenCV's BGR order.
-                    Cv2.Merge(new Mat[] { R, G, B }, DATA);
-                    return DATA;
+                    Cv2.Merge(new Mat[] { R, G, B }, data);
+                    return data;
                 }
             }
             // Reached when the image is not 3-channel 8-bit or uses one of the rejected
