@@ -198,21 +198,21 @@ namespace Talrodex.Core
         /// <returns></returns>
         public static Matrix ObjectDetection(Matrix points,double x0,double x1,double y0,double y1,double normalX0,double normalX1,bool normalXAbs = true)
         {
-            var points2 = Clip(points, x0, x1, y0, y1);
-            if (points2 == null)
+            var clipped = Clip(points, x0, x1, y0, y1);
+            if (clipped == null)
                 return null;
             //为了方便索引，将法向量也加入points
-            points2 = points2.Append(ComputeNormalVector((Matrix)points2.SubMatrix(0, points2.RowCount, 0, 3), 500)) as DenseMatrix;
+            clipped = clipped.Append(ComputeNormalVector((Matrix)clipped.SubMatrix(0, clipped.RowCount, 0, 3), 500)) as DenseMatrix;
             List<double[]> list = new List<double[]>();
-            for (int i = 0; i < points2.RowCount; i++)
+            for (int i = 0; i < clipped.RowCount; i++)
             {
                 // After Append, the normal columns nx, ny and nz are the last three, so
                 // ColumnCount - 3 is nx whatever columns the input carried after XYZ.
-                double normalXY = points2[i, points2.ColumnCount - 3];
+                double normalXY = clipped[i, clipped.ColumnCount - 3];
                 normalXY = normalXAbs ? Math.Abs(normalXY) : normalXY;
                 if (normalXY < normalX1 && normalXY > normalX0)
                 {
-                    list.Add(points2.Row(i).ToArray());
+                    list.Add(clipped.Row(i).ToArray());
                 }
             }
             if (list.Count == 0)
@@ -255,9 +255,9 @@ namespace Talrodex.Core
             // desiredNum is larger than RowCount.
             var indexes = GetRandomUnrepeatArray(0, points.RowCount - 1, desiredNum);
             //先全部转换为行数组，再构建矩阵
-            var points2 = points.ToRowArrays();
-            var points3 = points2.GetRows(indexes);
-            return MathNet.Numerics.LinearAlgebra.Double.DenseMatrix.OfRows(points3);
+            var rows = points.ToRowArrays();
+            var selectedRows = rows.GetRows(indexes);
+            return MathNet.Numerics.LinearAlgebra.Double.DenseMatrix.OfRows(selectedRows);
         }
 
 
@@ -360,31 +360,31 @@ namespace Talrodex.Core
         /// <returns>返回距离数组</returns>
         public static double[] FindNearestNeighborDistanceParallel(Matrix sourcePoints, Matrix targetPoints,out double[] intensityDistance)
         {
-            var sourcePoints2 = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 0, 3);
+            var sourceXYZ = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 0, 3);
             //乘以10000并取整，为了方便搜索
-            sourcePoints2 = sourcePoints2 * 10000;
-            sourcePoints2 = sourcePoints2.PointwiseRound() as DenseMatrix;
-            var sourcePoints3 = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 3, 1);
+            sourceXYZ = sourceXYZ * 10000;
+            sourceXYZ = sourceXYZ.PointwiseRound() as DenseMatrix;
+            var sourceIntensity = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 3, 1);
             //除以1000
-            sourcePoints3 = (sourcePoints3 / 1000) as DenseMatrix;
+            sourceIntensity = (sourceIntensity / 1000) as DenseMatrix;
             // The destination matrix has the input's full column count, but only columns 0 to 3
             // are filled. Any extra columns stay zero and still count in the KD-tree distance. The
             // input needs at least four columns, XYZ and I.
-            DenseMatrix sourcePoints4 = DenseMatrix.Create(sourcePoints.RowCount, sourcePoints.ColumnCount, 0);
-            sourcePoints4.SetSubMatrix(0, 0, sourcePoints2);
-            sourcePoints4.SetSubMatrix(0, 3, sourcePoints3);
-            var targetPoints2 = targetPoints.SubMatrix(0, targetPoints.RowCount, 0, 3);
-            targetPoints2 = targetPoints2 * 10000;
-            targetPoints2 = targetPoints2.PointwiseRound() as DenseMatrix;
-            var targetPoints3 = targetPoints.SubMatrix(0, targetPoints.RowCount, 3, 1);
-            targetPoints3 = (targetPoints3 / 1000) as DenseMatrix;
-            DenseMatrix targetPoints4 = DenseMatrix.Create(targetPoints.RowCount, targetPoints.ColumnCount, 0);
-            targetPoints4.SetSubMatrix(0, 0, targetPoints2);
-            targetPoints4.SetSubMatrix(0, 3, targetPoints3);
+            DenseMatrix sourceXYZI = DenseMatrix.Create(sourcePoints.RowCount, sourcePoints.ColumnCount, 0);
+            sourceXYZI.SetSubMatrix(0, 0, sourceXYZ);
+            sourceXYZI.SetSubMatrix(0, 3, sourceIntensity);
+            var targetXYZ = targetPoints.SubMatrix(0, targetPoints.RowCount, 0, 3);
+            targetXYZ = targetXYZ * 10000;
+            targetXYZ = targetXYZ.PointwiseRound() as DenseMatrix;
+            var targetIntensity = targetPoints.SubMatrix(0, targetPoints.RowCount, 3, 1);
+            targetIntensity = (targetIntensity / 1000) as DenseMatrix;
+            DenseMatrix targetXYZI = DenseMatrix.Create(targetPoints.RowCount, targetPoints.ColumnCount, 0);
+            targetXYZI.SetSubMatrix(0, 0, targetXYZ);
+            targetXYZI.SetSubMatrix(0, 3, targetIntensity);
 
             //将matrix数组转为双精度数组
-            var sourceXYZIArray = sourcePoints4.ToRowArrays();
-            var tree = KDTree.FromData<double>(targetPoints4.ToRowArrays());
+            var sourceXYZIArray = sourceXYZI.ToRowArrays();
+            var tree = KDTree.FromData<double>(targetXYZI.ToRowArrays());
             double[] distanceResult = new double[sourcePoints.RowCount];
             double[] intensityDistanceTmp = new double[sourcePoints.RowCount];
 
@@ -413,29 +413,29 @@ namespace Talrodex.Core
         /// <returns>返回距离数组</returns>
         public static double[] FindNearestNeighborDistance(Matrix sourcePoints, Matrix targetPoints, out double[] intensityDistance)
         {
-            var sourcePoints2 = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 0, 3);
+            var sourceXYZ = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 0, 3);
             //乘以10000并取整，为了方便搜索
-            sourcePoints2 = sourcePoints2 * 10000;
-            sourcePoints2 = sourcePoints2.PointwiseRound() as DenseMatrix;
-            var sourcePoints3 = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 3, 1);
+            sourceXYZ = sourceXYZ * 10000;
+            sourceXYZ = sourceXYZ.PointwiseRound() as DenseMatrix;
+            var sourceIntensity = sourcePoints.SubMatrix(0, sourcePoints.RowCount, 3, 1);
             //除以1000
-            sourcePoints3 = (sourcePoints3 / 1000) as DenseMatrix;
-            DenseMatrix sourcePoints4 = DenseMatrix.Create(sourcePoints.RowCount, sourcePoints.ColumnCount, 0);
-            sourcePoints4.SetSubMatrix(0, 0, sourcePoints2);
-            sourcePoints4.SetSubMatrix(0, 3, sourcePoints3);
-            var targetPoints2 = targetPoints.SubMatrix(0, targetPoints.RowCount, 0, 3);
-            targetPoints2 = targetPoints2 * 10000;
-            targetPoints2 = targetPoints2.PointwiseRound() as DenseMatrix;
-            var targetPoints3 = targetPoints.SubMatrix(0, targetPoints.RowCount, 3, 1);
-            targetPoints3 = (targetPoints3 / 1000) as DenseMatrix;
-            DenseMatrix targetPoints4 = DenseMatrix.Create(targetPoints.RowCount, targetPoints.ColumnCount, 0);
-            targetPoints4.SetSubMatrix(0, 0, targetPoints2);
-            targetPoints4.SetSubMatrix(0, 3, targetPoints3);
+            sourceIntensity = (sourceIntensity / 1000) as DenseMatrix;
+            DenseMatrix sourceXYZI = DenseMatrix.Create(sourcePoints.RowCount, sourcePoints.ColumnCount, 0);
+            sourceXYZI.SetSubMatrix(0, 0, sourceXYZ);
+            sourceXYZI.SetSubMatrix(0, 3, sourceIntensity);
+            var targetXYZ = targetPoints.SubMatrix(0, targetPoints.RowCount, 0, 3);
+            targetXYZ = targetXYZ * 10000;
+            targetXYZ = targetXYZ.PointwiseRound() as DenseMatrix;
+            var targetIntensity = targetPoints.SubMatrix(0, targetPoints.RowCount, 3, 1);
+            targetIntensity = (targetIntensity / 1000) as DenseMatrix;
+            DenseMatrix targetXYZI = DenseMatrix.Create(targetPoints.RowCount, targetPoints.ColumnCount, 0);
+            targetXYZI.SetSubMatrix(0, 0, targetXYZ);
+            targetXYZI.SetSubMatrix(0, 3, targetIntensity);
 
             //将matrix数组转为双精度数组
-            var sourceXYZIArray = sourcePoints4.ToRowArrays();
+            var sourceXYZIArray = sourceXYZI.ToRowArrays();
             intensityDistance = new double[sourcePoints.RowCount];
-            var tree = KDTree.FromData<double>(targetPoints4.ToRowArrays());
+            var tree = KDTree.FromData<double>(targetXYZI.ToRowArrays());
             double[] distanceResult = new double[sourcePoints.RowCount];
             for (int i = 0; i < sourcePoints.RowCount; i++)
             {
