@@ -208,8 +208,8 @@ namespace Talrodex.Core
                 {
                     // A .dist file that fails to parse shows a message box for each scan folder
                     // affected. The scan is still returned, with RangingInfos set to null.
-                    var s = File.ReadAllText(rangingInfoFile);
-                    rangingInfos = YUI.WPF.YUtil.YJsonHelper.DeserializeToList<RangingInfo>(s, "yyyy-MM-dd HH:mm:ss")?.ToArray();
+                    var json = File.ReadAllText(rangingInfoFile);
+                    rangingInfos = YUI.WPF.YUtil.YJsonHelper.DeserializeToList<RangingInfo>(json, "yyyy-MM-dd HH:mm:ss")?.ToArray();
                 }
             }
             catch (Exception ex)

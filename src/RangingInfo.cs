@@ -289,8 +289,8 @@ namespace Talrodex.Core
             {
                 try
                 {
-                    string rFile = ScanDirectoryInfo.DefaultDistFilePathName(directory.ScanFiles[i].ScanFilePathName.FullName);
-                    List<RangingInfo> ds = DeserializeFromDistFile(rFile);
+                    string distFile = ScanDirectoryInfo.DefaultDistFilePathName(directory.ScanFiles[i].ScanFilePathName.FullName);
+                    List<RangingInfo> ds = DeserializeFromDistFile(distFile);
                     if (ds != null && ds.Count > 0)
                     {
                         dists.AddRange(ds);
