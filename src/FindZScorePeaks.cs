@@ -15,13 +15,11 @@ namespace Talrodex.Core
         public static ZScoreOutput StartAlgo(List<double> input, int lag, double threshold, double influence)
         {
             var signals = new int[input.Count];
-            double[] filteredY = new List<double>(input).ToArray();
+            double[] filteredY = input.ToArray();
             double[] avgFilter = new double[input.Count];
             double[] stdFilter = new double[input.Count];
 
-            var l = new List<double>(new List<double>(filteredY).Skip(0));
-
-            List<double> loopList = l.Skip(0).Take(lag).ToList();
+            List<double> loopList = filteredY.Take(lag).ToList();
             avgFilter[lag - 1] = Mean(loopList);
             stdFilter[lag - 1] = StdDev(loopList);
 
@@ -51,10 +49,9 @@ namespace Talrodex.Core
                 }
 
                 // The average and standard deviation are based on past lag observations                
-                var ll = new List<double>(new List<double>(filteredY).Skip(i - lag));
                 // This window covers lag + 1 filtered values ending at i, one more than the seed
                 // window.
-                List<double> loop = ll.Skip(0).Take(lag + 1).ToList();
+                List<double> loop = filteredY.Skip(i - lag).Take(lag + 1).ToList();
                 avgFilter[i] = Mean(loop);
                 stdFilter[i] = StdDev(loop);
             }
